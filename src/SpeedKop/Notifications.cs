@@ -1,0 +1,66 @@
+using System;
+
+using Android.Content;
+using Android.OS;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
+using Android.App;
+
+namespace SpeedKop
+{
+    /// <summary>
+    /// Simple dialog with a title, a subtitle, a message and an OK button.
+    /// </summary>
+    public class Notifications : DialogFragment
+    {
+        TextView txtTitle, txtSubTitle, txtMessage;        
+        Button btnOkay;
+
+        string strTitle = string.Empty;
+        string strSubTitle = string.Empty;
+        string strMessage = string.Empty;
+
+        /// <summary>
+        /// The texts are kept in fields and only applied when the view is created.
+        /// </summary>
+        public Notifications(string Title, string SubTitle, string Message)
+        {
+            strTitle = Title;
+            strSubTitle = SubTitle;
+            strMessage = Message;
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            base.OnCreateView(inflater, container, savedInstanceState);
+            View view = inflater.Inflate(Resource.Layout.Notifications, container, false);
+
+            try
+            {
+                // The window title is removed because the layout draws its own title.
+                Dialog.Window.RequestFeature(Android.Views.WindowFeatures.NoTitle);                
+
+                txtTitle = view.FindViewById<TextView> (Resource.Id.textViewNFGeneralTitle);
+                txtTitle.Text = strTitle;
+
+                txtSubTitle = view.FindViewById<TextView> (Resource.Id.textViewNFGeneralSubTitle);
+                txtSubTitle.Text = strSubTitle;
+
+                txtMessage = view.FindViewById<TextView> (Resource.Id.textViewNFGeneralMessage);
+                txtMessage.Text = strMessage;
+
+                btnOkay = view.FindViewById<Button>(Resource.Id.btnNFGeneralOkay);
+                btnOkay.Click += BtnOkay_Click;
+            }
+                catch (Exception ex) {Tools.LogException (ex);}
+
+            return view;
+        }
+
+        private void BtnOkay_Click(object sender, EventArgs e)
+        {
+            Dismiss ();
+        }
+    }
+}
