@@ -86,12 +86,12 @@ namespace SpeedKop
 			// menu resource stops its branch from running.
 			if (item.TitleFormatted.ToString () == "kilometres") 
 			{
-				LocalDB.ChooseUnit ("kilometres");
+				LocalDB.ChooseUnit (WsClasses.KmhFormat);
 				return true;
 			} 
 			else if (item.TitleFormatted.ToString () == "miles") 
 			{
-				LocalDB.ChooseUnit ("miles");
+				LocalDB.ChooseUnit (WsClasses.MphFormat);
 				return true;
 			} 
 			else if (item.TitleFormatted.ToString () == "reset contact details...") 

@@ -133,6 +133,11 @@ namespace SpeedKop
                     //execute the SQL no return expected use ExecSQL()
                     _db.ExecSQL(sSQL);
 
+                    //the contact details kept by StoreUserDetails
+                    _db.ExecSQL("ALTER TABLE User ADD COLUMN name NVARCHAR NULL");
+                    _db.ExecSQL("ALTER TABLE User ADD COLUMN surname NVARCHAR NULL");
+                    _db.ExecSQL("ALTER TABLE User ADD COLUMN email NVARCHAR NULL");
+
                     //insert the new user
                     sSQL = "INSERT INTO User (imei_nbr,date_registered)" +
                            "VALUES (?,?)";
@@ -320,11 +325,50 @@ namespace SpeedKop
 
         #region Advert        
         /// <summary>
-        /// This always returns false.
+        /// Allows an advert when WsClasses.ShowAdvert() is true and none was allowed in the last
+        /// WsClasses.ShowAdvertAfterMinutes() minutes. The first call creates the table and allows one.
         /// </summary>
         public static bool ShowAdvert()
         {
             bool b_Error = false;
+            SQLiteDatabase db = null;
+            ICursor cursor = null;
+            try
+            {
+                if (WsClasses.ShowAdvert())
+                {
+                    string sNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                    string sNext = DateTime.Now.AddMinutes(WsClasses.ShowAdvertAfterMinutes()).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+
+                    db = SQLiteDatabase.OpenOrCreateDatabase(Path.Combine(myDocumentsPath, _databaseName), null);
+
+                    if (TableExists(db, "ShowAdvertTime") == true)
+                    {
+                        cursor = db.RawQuery("SELECT * FROM ShowAdvertTime WHERE NextTimeToShowAdvert < ?", new string[] { sNow });
+                        cursor.MoveToFirst();
+                        if (cursor.Count > 0)
+                        {
+                            b_Error = true;
+                            db.ExecSQL("UPDATE ShowAdvertTime SET NextTimeToShowAdvert = ?", new Java.Lang.Object[] { sNext });
+                        }
+                    }
+                    else
+                    {
+                        db.ExecSQL("CREATE TABLE ShowAdvertTime( NextTimeToShowAdvert datetime ); ");
+                        db.ExecSQL("INSERT INTO ShowAdvertTime (NextTimeToShowAdvert) VALUES (?)", new Java.Lang.Object[] { sNext });
+                        b_Error = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Tools.LogException(ex);
+            }
+            finally
+            {
+                Tools.Dispose(db);
+                Tools.Dispose(cursor);
+            }
 
             return b_Error;
         }
@@ -927,9 +971,8 @@ namespace SpeedKop
 
         #region User Details
         /// <summary>
-        /// The UPDATE has no WHERE, so every User row gets these values. It needs name, surname and
-        /// email columns on User; the CREATE in AddUser does not add them, so without them the call
-        /// throws and is logged.
+        /// The UPDATE has no WHERE, so every User row gets these values. AddUser adds the name,
+        /// surname and email columns when it creates the table.
         /// </summary>
         public static bool StoreUserDetails(string name, string surname, string email)
         {

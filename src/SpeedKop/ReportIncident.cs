@@ -8,7 +8,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Gms.Ads;
 using Android.Gms.Analytics;
-using Android.Gms.Analytics.HitBuilders;
+using static Android.Gms.Analytics.HitBuilders;
 using Android.OS;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;

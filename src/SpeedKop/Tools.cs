@@ -251,7 +251,7 @@ namespace SpeedKop
                     {
 
 
-                        var request = (HttpWebRequest)WebRequest.Create("http://www.google.com/generate_204");
+                        var request = (HttpWebRequest)WebRequest.Create(WsClasses.ServiceAddress("http://www.google.com/generate_204"));
                         request.Timeout = 10000;
                         request.Method = "HEAD";
 

@@ -72,6 +72,78 @@ namespace SpeedKop
 
         public static string device_id = string.Empty;
 
+        //Web service
+        public const string APIFormat = "application/json";
+        public const string authenticationType = "Bearer";
+        public const string sendaccount_path = "NewUser";
+        public const string FlashMsg = "\"";
+        public const string SuccessCompleteAction = "Saved";
+        //What Tools.IsServiceUp leaves in the token when the service refuses the app's credentials
+        public const string IsUpdateAvailable = "!ok";
+        public const string exceptioninmain_initializinguser = "Unable to register DeviceID : ";
+
+        //Units: KmhFormat and MphFormat are the values LocalDB.ChooseUnit stores
+        public const string KmhFormat = Constant.c_KMUnit;
+        public const string MphFormat = Constant.c_MiUnit;
+        public const string lblkmhunit_text = "km/h";
+        public const string lblmphunit_text = "mph";
+        public const string lblkmhspeed_text = "km/h";
+        public const string text_km = "km";
+        public const string text_mile = "miles";
+        public const string DefaultSpace = " ";
+        public const string CurrentSpeedInitial = "0";
+        public const string MinimumSpeedToCaptureManual = "0";
+
+        //Intent extras, as ReportIncident and MyGcmListenerService name them
+        public const string speedtext_key = "speed_kmh";
+        public const string gpslongitude_key = "gps_longitude";
+        public const string gpslatitude_key = "gps_latitude";
+        public const string notification_type_key = "notification_title";
+        public const string notification_from = "GCMTitle";
+        public const string notification_title_key = "title";
+        public const string notification_title_button_last_key = "shortMessage";
+        public const string notification_title_message_last_key = "longMessage";
+
+        //Fragment tags
+        public const string fragment_advert = "Advertisement";
+        public const string fragment_notifications = "Notifications";
+        public const string fragment_rateus = "RateUs";
+        public const string fragment_closeappdialog = "CloseAppDialog";
+
+        //Menu titles (Resources/menu/toolbar_hamburger.xml)
+        public const string hamburger_learnmore = "Learn more";
+        public const string hamburger_mphunit = "Speed in km/h";
+        public const string hamburger_kmhunit = "Speed in mph";
+        public const string hamburger_resetmaxspeed = "Reset max speed";
+
+        //Analytics screen names
+        public const string google_mainscreen_title = "Main Screen - Opened";
+        public const string google_mainscreen_paused = "Main Screen - Paused";
+        public const string google_settings_speedkmh = "Settings - Speed km/h";
+        public const string google_settings_speedmph = "Settings - Speed mph";
+        public const string google_settings_resetkmh = "Settings - Reset Speeds";
+
+        //Texts
+        public const string message_loader_pleasewait = "Please wait ...";
+        public const string message_notifications_tracked_title = "Distance";
+        public const string message_notifications_tracked_button_text = "Distance limit reached";
+        public const string message_notifications_featuredistance_onemillion = "Your distance has reached the most Speed Cop counts and is no longer added to. Reset the distance in {0} under Reset max speed.";
+        public const string devicedoesnotsupported_title = "GPS";
+        public const string devicedoesnotsupported_message = "Location is not available";
+        public const string devicedoesnotsupported_buttonok = "Speed Cop needs GPS. Please switch GPS on and start the app again.";
+        public const string insufficientpermissions_title = "Permissions";
+        public const string insufficientpermissions_message = "Speed Cop cannot measure your speed without access to your location. Please start the app again and allow it.";
+
+        /// <summary>
+        /// Setting: when SPEEDKOP_SERVICE holds a base address (such as http://127.0.0.1:5080/), the
+        /// service and the internet check are asked there; unset, the given address stays.
+        /// </summary>
+        public static string ServiceAddress(string address)
+        {
+            string host = System.Environment.GetEnvironmentVariable("SPEEDKOP_SERVICE");
+            return string.IsNullOrEmpty(host) ? address : host.TrimEnd('/') + new System.Uri(address).AbsolutePath;
+        }
+
 
         public static bool ShowAdvert()
         {
@@ -99,13 +171,13 @@ namespace SpeedKop
 
         public static string GetWsLink()
         {
-            return "https://api.example/wsspeedkop/api/services/";
+            return ServiceAddress("https://api.example/wsspeedkop/api/services/");
         }
 
         public static string GetWsTokenLink()
         {
 
-            return "https://api.example/";
+            return ServiceAddress("https://api.example/");
         }
 
         public static int StoreSpeedIntervalManual()
