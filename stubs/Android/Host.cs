@@ -42,6 +42,8 @@ namespace Android.Host
         /// <summary>Makes the app's [Application] class and launches its MainLauncher activity.</summary>
         public static void Start(Assembly app)
         {
+            // The app blocks pool threads (sleeps, .Result); timers must still fire on time.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             App = app;
             var type = app.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             var application = (Application)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
