@@ -23,6 +23,8 @@ namespace Android.Host
         public static bool GpsOn = true, NetworkOn = true;
         public static readonly string DeviceId = "356938035643809";
         public static Location LastFix;
+        /// <summary>Counts resets: work that waits on the device ends when the app it belonged to is gone.</summary>
+        internal static int Installs;
         public static readonly List<string> Events = new List<string>();
 
         internal static Assembly App;
@@ -346,6 +348,7 @@ namespace Android.Host
             lock (Events) { Events.Clear(); printed = 0; }
             GpsOn = NetworkOn = true;
             LastFix = null;
+            Installs++;
         }
     }
 

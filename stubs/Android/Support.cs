@@ -67,8 +67,10 @@ namespace Plugin.Geolocator
 
             public async Task<Abstractions.Position> GetPositionAsync(int timeoutMilliseconds)
             {
+                int install = Device.Installs;
                 for (var clock = System.Diagnostics.Stopwatch.StartNew(); ; await Task.Delay(100).ConfigureAwait(false))
                 {
+                    if (install != Device.Installs) throw new OperationCanceledException("the app was reinstalled");
                     if (Device.GpsOn && Device.LastFix is { } fix)
                         return new Abstractions.Position { Latitude = fix.Latitude, Longitude = fix.Longitude };
                     if (clock.ElapsedMilliseconds > timeoutMilliseconds) throw new TimeoutException("no position");

@@ -44,8 +44,12 @@ namespace SpeedKop.Tests
 
         protected Phone()
         {
+            bool wasOnline = Device.NetworkOn;
+            if (!started) { started = true; Device.Start(typeof(MainActivity).Assembly); }
             Device.Reset();
-            Thread.Sleep(300);
+            Device.NetworkOn = false;
+            // What the last test's app still had in flight with the service finishes before this one starts.
+            Thread.Sleep(wasOnline ? 4000 : 300);
             File.Delete(database);
             Service.RefuseTokens = false;
             lock (Service.Records) Service.Records.Clear();
@@ -55,8 +59,7 @@ namespace SpeedKop.Tests
         /// <summary>Launches the app; answers the location request when one is asked.</summary>
         protected static void Launch(bool? allow = true)
         {
-            if (!started) { started = true; Device.Start(typeof(MainActivity).Assembly); }
-            else Device.Launch();
+            Device.Launch();
             if (allow != null) Device.Answer(allow.Value);
         }
 
@@ -71,9 +74,13 @@ namespace SpeedKop.Tests
             Device.Back();
         }
 
-        /// <summary>Goes online with the service up, and with the advert already shown this window.</summary>
+        /// <summary>
+        /// Goes online with the service up, and with the advert already shown this window. A position is
+        /// known, so the main screen's registration runs at once rather than after the lookup's timeout.
+        /// </summary>
         protected static void Online()
         {
+            Device.Fix(-26.2, 28.0, 0);
             Device.NetworkOn = true;
             LocalDB.ShowAdvert();
         }
