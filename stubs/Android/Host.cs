@@ -33,7 +33,9 @@ namespace Android.Host
         internal static readonly List<ILocationListener> LocationListeners = new List<ILocationListener>();
         internal static readonly List<(int id, Notification notification)> Notifications = new List<(int, Notification)>();
         internal static readonly Dictionary<string, Preferences> Prefs = new Dictionary<string, Preferences>();
-        internal static readonly HashSet<string> Granted = new HashSet<string>();
+        /// <summary>Permissions allowed at run time, kept with the app's data as a phone keeps them with the install.</summary>
+        static string GrantedFile => System.IO.Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? ".", "granted-permissions");
+        internal static readonly HashSet<string> Granted = System.IO.File.Exists(GrantedFile) ? System.IO.File.ReadAllLines(GrantedFile).ToHashSet() : new HashSet<string>();
         internal static (Activity activity, string[] permissions, int code)? PendingPermission;
         static int printed;
 
@@ -146,7 +148,11 @@ namespace Android.Host
             Looper.MainLooper.Run(() =>
             {
                 PendingPermission = null;
-                if (allow) Granted.UnionWith(request.permissions);
+                if (allow)
+                {
+                    Granted.UnionWith(request.permissions);
+                    System.IO.File.WriteAllLines(GrantedFile, Granted);
+                }
                 request.activity.OnRequestPermissionsResult(request.code, request.permissions,
                     request.permissions.Select(p => allow ? Permission.Granted : Permission.Denied).ToArray());
                 if (Top == request.activity && !request.activity.Finished) request.activity.PerformResume();
@@ -342,6 +348,7 @@ namespace Android.Host
                 LocationListeners.Clear();
                 Notifications.Clear();
                 Granted.Clear();
+                System.IO.File.Delete(GrantedFile);
                 Prefs.Clear();
                 PendingPermission = null;
             }
