@@ -38,7 +38,6 @@ namespace Android.App
         /// <summary>The app's [Application] instance, made by the device at start.</summary>
         public static Context Context { get; internal set; }
 
-        public Application() { }
         protected Application(IntPtr handle, JniHandleOwnership transfer) { }
 
         public virtual void OnCreate() { }
@@ -56,7 +55,6 @@ namespace Android.App
         public Window Window { get; } = new Window();
         public FragmentManager FragmentManager { get; }
         public MenuInflater MenuInflater => new MenuInflater();
-        public LayoutInflater LayoutInflater => new LayoutInflater();
         public Application Application => (Application)Android.App.Application.Context;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }

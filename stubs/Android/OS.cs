@@ -101,7 +101,6 @@ namespace Android.OS
             readonly Looper looper;
             public LooperContext(Looper looper) { this.looper = looper; }
             public override void Post(SendOrPostCallback d, object state) => looper.Post(() => d(state));
-            public override void Send(SendOrPostCallback d, object state) => looper.Run(() => d(state));
         }
     }
 
@@ -139,7 +138,7 @@ namespace Android.OS
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }

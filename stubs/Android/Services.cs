@@ -18,7 +18,7 @@ namespace Android.Locations
 
     public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
 
-    public enum Accuracy { NoRequirement = 0, Fine = 1, Coarse = 2 }
+    public enum Accuracy { Fine = 1 }
 
     public class Criteria : Java.Lang.Object
     {

@@ -12,7 +12,7 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, CenterHorizontal = 1, CenterVertical = 16, Center = 17 }
+    public enum GravityFlags { Left = 3, Center = 17 }
 
     public enum WindowManagerFlags { KeepScreenOn = 128 }
 
