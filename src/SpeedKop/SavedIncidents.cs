@@ -123,6 +123,8 @@ namespace SpeedKop
                 {
                     Intent intent = new Intent(screen, typeof(ReportIncident));
                     intent.PutExtra("gps_incident_id", incident.ref_id);
+                    intent.PutExtra("gps_longitude", incident.gps_longitude);
+                    intent.PutExtra("gps_latitude", incident.gps_latitude);
                     screen.StartActivity(intent);
                 };
 

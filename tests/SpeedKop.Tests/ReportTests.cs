@@ -125,7 +125,10 @@ namespace SpeedKop.Tests
 
             Assert.Empty(LocalDB.GetReportIncidentDetails());
             Assert.Throws<InvalidOperationException>(() => Device.Find("ll_incident"));
-            Assert.Equal("ABC123GP", (string)Assert.Single(Service.Received("ReportIncident"))["no_plate"]);
+            var sent = Assert.Single(Service.Received("ReportIncident"));
+            Assert.Equal("ABC123GP", (string)sent["no_plate"]);
+            Assert.Equal("28", (string)sent["gps_longitude"]);
+            Assert.Equal("-26.2", (string)sent["gps_latitude"]);
         }
     }
 }
