@@ -79,10 +79,11 @@ namespace SpeedKop.Tests
             Online();
             Launch();
 
-            Until(() => Service.Received("SpeedHistory").Count == 1, 45);
+            // The app empties its queues only once each reply is back, a moment after the service records it.
+            Until(() => Sql("SELECT (SELECT COUNT(*) FROM ContactUs) || '', (SELECT COUNT(*) FROM ReportedIncidents) || '', (SELECT COUNT(*) FROM SpeedHistory) || ''").Single() == "0|0|0", 45);
+            Assert.Equal("90", (string)Assert.Single(Service.Received("SpeedHistory"))["speed_kmh"]);
             Assert.Equal("Hello", (string)Assert.Single(Service.Received("ContactUs"))["message"]);
             Assert.Equal("QQ11GP", (string)Assert.Single(Service.Received("ReportIncident"))["no_plate"]);
-            Assert.Equal(new[] { "0", "0", "0" }, Sql("SELECT (SELECT COUNT(*) FROM ContactUs) || '', (SELECT COUNT(*) FROM ReportedIncidents) || '', (SELECT COUNT(*) FROM SpeedHistory) || ''").Single().Split('|'));
         }
 
         [Fact]
