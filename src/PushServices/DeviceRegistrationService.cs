@@ -77,12 +77,12 @@ namespace PushServices
                            gcm_token = gcmToken
                        };
 
-                       var client = new HttpClient();
+                       using var client = new HttpClient();
                        client.DefaultRequestHeaders.Accept.Clear();
                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", ACCESS_TOKEN);
                        StringContent Content = new StringContent((JsonConvert.SerializeObject(GcmDetailsIp)).ToString(), Encoding.UTF8, "application/json");
-                       HttpResponseMessage Message = client.PostAsync(WsClasses.GetWsLink() + "SaveGCMDetails", Content).Result;
+                       using HttpResponseMessage Message = client.PostAsync(WsClasses.GetWsLink() + "SaveGCMDetails", Content).Result;
                        var Answer = Message.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
                        if (Answer != "Ok")
                        {

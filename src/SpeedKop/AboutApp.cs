@@ -197,7 +197,7 @@ namespace SpeedKop
                 // The same progress dialog is handed to the ad so the ad side can dismiss it when
                 // it loads, closes or times out.
                 var alert = new Advertisement (ref pd);
-                alert.Show(ft, "Advertisement");
+                RunOnUiThread(() => alert.Show(ft, "Advertisement"));
 
                 // The timer callback is off the UI thread, so showing the dialog is posted to the
                 // UI thread.

@@ -38,6 +38,11 @@ namespace SpeedKop
             progress = pd;
         }
 
+        // Used by the framework when it re-creates the dialog; it then has no loader to dismiss.
+        public Advertisement()
+        {
+        }
+
         /// <summary>
         /// Load all controls immediately after the design elements.
         /// </summary>

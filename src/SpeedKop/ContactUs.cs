@@ -320,7 +320,7 @@ namespace SpeedKop
             {
                 Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
                 var alert = new Advertisement (ref pd);
-                alert.Show(ft, "Advertisement");
+                RunOnUiThread(() => alert.Show(ft, "Advertisement"));
 
                 // The timer callback is off the UI thread, so showing the dialog is posted to the
                 // UI thread.
@@ -411,7 +411,7 @@ namespace SpeedKop
                         input.name = etxtName.Text.Trim ();
                         input.surname = etxtSurname.Text.Trim ();
 
-                        HttpClient client = new HttpClient ();
+                        using HttpClient client = new HttpClient ();
                         client.DefaultRequestHeaders.Accept.Clear ();
                         client.DefaultRequestHeaders.Accept.Add (new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue ("application/json"));
                         client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue ("Bearer", strAccessToken);
@@ -421,7 +421,7 @@ namespace SpeedKop
                         // The message fields are sent as a UTF-8 JSON body.
                         var content = new StringContent (myContent.ToString (), buffer, "application/json");
 
-                        var result = client.PostAsync (WsClasses.GetWsLink() + "v2/contactus", content).Result;
+                        using var result = client.PostAsync (WsClasses.GetWsLink() + "v2/contactus", content).Result;
 
                         if (progress != null)
                         {
@@ -439,7 +439,7 @@ namespace SpeedKop
                             {
                                 Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
                                 SpeedKop.Fragments.ContactUsOkayDialog cuod = new SpeedKop.Fragments.ContactUsOkayDialog("Contact Us", "Your message was successfully sent. Someone will get back to you as soon as possible.", "Ok", this, true);
-                                cuod.Show(ft, "ContactUsOKAY");
+                                RunOnUiThread(() => cuod.Show(ft, "ContactUsOKAY"));
                             }
                         } 
                         else
@@ -448,7 +448,7 @@ namespace SpeedKop
                             {
                                 Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
                                 ContactUsOkayDialog cuod = new SpeedKop.Fragments.ContactUsOkayDialog("Contact Us", "Sorry, your message could not be sent. Please ensure that you have internet access and try again.", "Ok", this, false);
-                                cuod.Show(ft, "ContactUsOKAY");
+                                RunOnUiThread(() => cuod.Show(ft, "ContactUsOKAY"));
                             }
                         }
 
@@ -467,7 +467,7 @@ namespace SpeedKop
                         {
                             Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
                             SpeedKop.Fragments.ContactUsOkayDialog cuod = new SpeedKop.Fragments.ContactUsOkayDialog("Contact Us", "Sorry, some details are incorrect. Please ensure that you have re-entered the correct details and try again.", "Ok", this, true);
-                            cuod.Show(ft, "ContactUsOKAY");
+                            RunOnUiThread(() => cuod.Show(ft, "ContactUsOKAY"));
                         }
                     }
                 }
@@ -479,11 +479,24 @@ namespace SpeedKop
                     {
                         Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
                         Notifications ctu = new Notifications("Internet!", "No Internet Access", "You are currently browsing in offline mode and no internet access could be found. Please ensure you have an active internet connection, to access this feature.");
-                        ctu.Show(ft, "NoInternetDialog");
+                        RunOnUiThread(() => ctu.Show(ft, "NoInternetDialog"));
                     }
                 }
             }
-                catch (Exception ex) {Tools.LogException (ex);}
+            catch (Exception ex)
+            {
+                Tools.LogException (ex);
+
+                // A failed post closes the progress dialog and leaves the message on the page for another try.
+                HideDialog ();
+
+                if (this.FragmentManager.FindFragmentByTag ("ContactUsOKAY") == null && IsActive)
+                {
+                    Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
+                    ContactUsOkayDialog cuod = new SpeedKop.Fragments.ContactUsOkayDialog("Contact Us", "Sorry, your message could not be sent. Please ensure that you have internet access and try again.", "Ok", this, false);
+                    RunOnUiThread(() => cuod.Show(ft, "ContactUsOKAY"));
+                }
+            }
         }
 
         #endregion

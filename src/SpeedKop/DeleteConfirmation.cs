@@ -34,8 +34,17 @@ namespace SpeedKop
         {
             this.llPhones = llPhones;
             this.randomDataHistory = rl;
-            this.incidentRefId = incidentRefId;
-            this.noPlate = noPlate;
+            // The incident is kept in Arguments, which the framework keeps when it re-creates the dialog.
+            Arguments = new Bundle();
+            Arguments.PutString("incidentRefId", incidentRefId);
+            Arguments.PutString("noPlate", noPlate);
+        }
+
+        /// <summary>
+        /// Used by the framework when it re-creates the dialog over a re-created incidents screen.
+        /// </summary>
+        public DeleteConfirmation()
+        {
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -45,6 +54,11 @@ namespace SpeedKop
 
             try
             {
+                this.randomDataHistory = (SavedIncidents)Activity;
+                this.llPhones = this.randomDataHistory.llIncidents;
+                this.incidentRefId = Arguments.GetString("incidentRefId");
+                this.noPlate = Arguments.GetString("noPlate");
+
                 Dialog.Window.RequestFeature(Android.Views.WindowFeatures.NoTitle);
 
                 txtConfirmation = view.FindViewById<TextView>(Resource.Id.textViewDCTitle);                

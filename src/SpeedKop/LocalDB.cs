@@ -159,8 +159,8 @@ namespace SpeedKop
         }
 
         /// <summary>
-        /// This empties the User table but keeps it. UserExists therefore still returns true after
-        /// this call, and AddUser will not insert a new row.
+        /// This drops the User table, so UserExists returns false after this call and AddUser
+        /// registers the device again.
         /// </summary>
         public static bool UndoUserRegisteration()
         {
@@ -179,7 +179,7 @@ namespace SpeedKop
                 if (TableExists(_db, "User") == true)
                 {
                     //delete user transaction
-                    sSQL = "DELETE FROM User";
+                    sSQL = "DROP TABLE User";
                     _db.ExecSQL(sSQL);
 
                     b_Error = true;
@@ -205,7 +205,7 @@ namespace SpeedKop
         #region Rate
         /// <summary>
         /// This creates the Rated table and its single row on first use. A first call never writes
-        /// the given flag; it sets the next prompt time to now plus WsClasses.RateUsPostponeHours()
+        /// the given flag; it asks for the prompt at now plus WsClasses.RateUsPostponeHours()
         /// hours.
         /// </summary>
         public static bool RatedApp(bool rated)
@@ -232,9 +232,8 @@ namespace SpeedKop
                     else
                     {
                         // Declining postpones the prompt by WsClasses.RateUsPostponeDays() days
-                        // from now rather than from the stored date. IsShow is still written as 0
-                        // here, just as in the accepted branch.
-                        sSQL = "UPDATE Rated set IsShow = 0, DateToShow = '" + DateTime.Now.AddDays(WsClasses.RateUsPostponeDays()).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+                        // from now rather than from the stored date, and keeps it asked for.
+                        sSQL = "UPDATE Rated set IsShow = 1, DateToShow = '" + DateTime.Now.AddDays(WsClasses.RateUsPostponeDays()).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
                     }
 
                     //execute the SQL no return expected use ExecSQL()
@@ -254,7 +253,7 @@ namespace SpeedKop
 
                     //insert id to table
                     sSQL = "INSERT INTO Rated (IsShow,DateToShow)" +
-                           "VALUES (0,'" + DateTime.Now.AddHours(WsClasses.RateUsPostponeHours()).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "')";
+                           "VALUES (1,'" + DateTime.Now.AddHours(WsClasses.RateUsPostponeHours()).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "')";
                     _db.ExecSQL(sSQL);
 
                     b_Error = true;
@@ -465,7 +464,8 @@ namespace SpeedKop
                 if (TableExists(db, "SpeedHistory") == true)
                 {
                     //check if we have any failed transactions and resend
-                    sSQL = "SELECT * FROM SpeedHistory where date_created <'" + DateTime.Now.AddHours(WsClasses.SubmitSpeedHistoryOlderThanXHours()).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+                    string sCutoff = DateTime.Now.AddHours(WsClasses.SubmitSpeedHistoryOlderThanXHours()).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                    sSQL = "SELECT * FROM SpeedHistory where date_created <'" + sCutoff + "'";
                     cursor = db.RawQuery(sSQL, null);
                     List<WsClasses.SpeedHistoryInput> oArrSpeedHistoryInput = new List<WsClasses.SpeedHistoryInput>();
                     cursor.MoveToFirst();
@@ -513,10 +513,9 @@ namespace SpeedKop
                                 string results = oResponseMessage.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
                                 if (results == "True")
                                 {
-                                    // The cutoff is computed again from the current time rather
-                                    // than reusing the one from the SELECT. These rows are deleted
-                                    // only after the service has accepted the batch.
-                                    sSQL = "DELETE FROM SpeedHistory where date_created <'" + DateTime.Now.AddHours(WsClasses.SubmitSpeedHistoryOlderThanXHours()).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+                                    // The cutoff of the SELECT is reused, so only the rows sent are
+                                    // deleted, and only after the service has accepted the batch.
+                                    sSQL = "DELETE FROM SpeedHistory where date_created <'" + sCutoff + "'";
                                     db.ExecSQL(sSQL);
                                 }
                                 else
@@ -544,9 +543,10 @@ namespace SpeedKop
                         }
                         else
                         {
-                            // The first cursor is replaced here without being disposed. Only this
-                            // second cursor is released in the finally block.
+                            // The first cursor is released before it is replaced; the second one
+                            // is released in the finally block.
                             sSQL = "SELECT * FROM SpeedHistory";
+                            Tools.Dispose(cursor);
                             cursor = db.RawQuery(sSQL, null);
                             cursor.MoveToFirst();
                             // Nothing is deleted while offline until the table holds more than 100
@@ -753,9 +753,10 @@ namespace SpeedKop
 
                                     //setup client
                                     HttpResponseMessage oResponseMessage = cient.PostAsync(WsClasses.GetWsLink() + "ContactUs", oStringContent).Result;
-                                    // The reply is read but not checked. The DELETE after the loop
-                                    // removes every row whether or not each POST was accepted.
+                                    // Only a row the service accepted leaves the queue.
                                     string results = oResponseMessage.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
+                                    if (results == "Success!")
+                                        db.ExecSQL("DELETE FROM ContactUs WHERE rowid = (SELECT rowid FROM ContactUs WHERE device_id IS ? AND message IS ? AND date_created IS ? LIMIT 1)", new Java.Lang.Object[] { cursor.GetString(cursor.GetColumnIndex("device_id")), cursor.GetString(cursor.GetColumnIndex("message")), cursor.GetString(cursor.GetColumnIndex("date_created")) });
 
                                     //clean up
                                     if (oResponseMessage != null)
@@ -774,16 +775,12 @@ namespace SpeedKop
                                 }
                             }
 
-                            // This removes every ContactUs row, including any stored after the
-                            // SELECT ran.
-                            sSQL = "DELETE FROM ContactUs";
-                            db.ExecSQL(sSQL);
-
                             b_Error = true;
                         }
                         else
                         {
                             sSQL = "SELECT * FROM ContactUs";
+                            Tools.Dispose(cursor);
                             cursor = db.RawQuery(sSQL, null);
                             cursor.MoveToFirst();
                             // Trimming starts only when more than 100 rows are queued. Then only
@@ -823,7 +820,7 @@ namespace SpeedKop
 
         /// <summary>
         /// This works the same way as SubmitContactUs but on ReportedIncidents: one POST per row, a
-        /// 5 second pause, then the table is cleared. The caller owns db.
+        /// 5 second pause, and each accepted row removed. The caller owns db.
         /// </summary>
         public static bool SubmitReportIncidents(SQLiteDatabase db, string deviceId)
         {
@@ -869,9 +866,10 @@ namespace SpeedKop
 
                                     //setup client
                                     HttpResponseMessage oResponseMessage = cient.PostAsync(WsClasses.GetWsLink() + "ReportIncident", oStringContent).Result;
-                                    // As in SubmitContactUs, the reply is not checked before the
-                                    // table is cleared after the loop.
+                                    // As in SubmitContactUs, only a row the service accepted leaves the queue.
                                     string results = oResponseMessage.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
+                                    if (results == "true")
+                                        db.ExecSQL("DELETE FROM ReportedIncidents WHERE rowid = (SELECT rowid FROM ReportedIncidents WHERE device_id IS ? AND no_plate IS ? AND comments IS ? AND date_created IS ? LIMIT 1)", new Java.Lang.Object[] { cursor.GetString(cursor.GetColumnIndex("device_id")), cursor.GetString(cursor.GetColumnIndex("no_plate")), cursor.GetString(cursor.GetColumnIndex("comments")), cursor.GetString(cursor.GetColumnIndex("date_created")) });
 
                                     //clean up
                                     if (oResponseMessage != null)
@@ -890,16 +888,12 @@ namespace SpeedKop
                                 }
                             }
 
-                            // This clears the whole ReportedIncidents table once the loop has
-                            // finished.
-                            sSQL = "DELETE FROM ReportedIncidents";
-                            db.ExecSQL(sSQL);
-
                             b_Error = true;
                         }
                         else
                         {
                             sSQL = "SELECT * FROM ReportedIncidents";
+                            Tools.Dispose(cursor);
                             cursor = db.RawQuery(sSQL, null);
                             cursor.MoveToFirst();
                             // Above 100 queued rows, incidents whose date is more than 5 calendar
@@ -1399,8 +1393,9 @@ namespace SpeedKop
                 db = SQLiteDatabase.OpenOrCreateDatabase(Path.Combine(myDocumentsPath, _databaseName), null);
                 if (TableExists(db, "Incidents") == true)
                 {
-                    // The first handle opened above is overwritten here without being disposed.
-                    // Only this second one is closed in the finally block.
+                    // The first handle opened above is closed before it is replaced; the second
+                    // one is closed in the finally block.
+                    Tools.Dispose(db);
                     db = SQLiteDatabase.OpenOrCreateDatabase(Path.Combine(myDocumentsPath, _databaseName), null);
                     sSql = "DELETE FROM Incidents WHERE RefId = ?";
                     db.ExecSQL(sSql, new Java.Lang.Object[] { RefId });

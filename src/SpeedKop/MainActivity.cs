@@ -319,7 +319,7 @@ namespace SpeedKop
                         };
 
 
-                        HttpClient client = new HttpClient();
+                        using HttpClient client = new HttpClient();
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(WsClasses.APIFormat));
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(WsClasses.authenticationType, txtReturnMessage);
@@ -327,7 +327,7 @@ namespace SpeedKop
                         var content = new StringContent(JsonConvert.SerializeObject(account).ToString(), Encoding.UTF8, WsClasses.APIFormat);
                         // The blocking .Result calls are acceptable only because this method is
                         // started on a background task by ExecuteLocationLoad.
-                        var Response = client.PostAsync(WsClasses.GetWsLink() + WsClasses.sendaccount_path, content).Result;
+                        using var Response = client.PostAsync(WsClasses.GetWsLink() + WsClasses.sendaccount_path, content).Result;
 
                         // The body is compared to the success marker only after every FlashMsg
                         // occurrence has been removed.
@@ -399,9 +399,9 @@ namespace SpeedKop
                 strkmh = CurrentKmh.ToString();
 
                 if (txtLastSelectedUnit.ToLower().Contains(WsClasses.MphFormat))
-                    strmph = WsClasses.MinimumSpeedToCaptureManual;
-                else
                     strkmh = WsClasses.MinimumSpeedToCaptureManual;
+                else
+                    strmph = WsClasses.MinimumSpeedToCaptureManual;
 
                 // A sample is stored only when the longitude text is longer than the threshold.
                 // Longitude holds the initial placeholder text until a position has been read.
@@ -529,7 +529,7 @@ namespace SpeedKop
                     txtunit = FindViewById<TextView>(Resource.Id.txtunit);
                 }
 
-                if (LocalDB.GetUnitType() == WsClasses.KmhFormat)
+                if (LocalDB.GetUnitType() != WsClasses.MphFormat)
                 {
                     txtunit.Text = WsClasses.lblkmhunit_text;
                     txtLastSelectedUnit = WsClasses.KmhFormat;
@@ -742,14 +742,16 @@ namespace SpeedKop
                     }
                     if(item.TitleFormatted.ToString() == WsClasses.hamburger_mphunit)
                     {
-                        LocalDB.ChooseUnit(WsClasses.KmhFormat);
+                        LocalDB.ChooseUnit(WsClasses.MphFormat);
+                        txtLastSelectedUnit = WsClasses.MphFormat;
                         DisplayMaxSpeeds();
                         TrackScreen(WsClasses.google_settings_speedmph);
                         return true;
                     }
                     if (item.TitleFormatted.ToString() == WsClasses.hamburger_kmhunit)
                     {
-                        LocalDB.ChooseUnit(WsClasses.MphFormat);
+                        LocalDB.ChooseUnit(WsClasses.KmhFormat);
+                        txtLastSelectedUnit = WsClasses.KmhFormat;
                         DisplayMaxSpeeds();
                         TrackScreen(WsClasses.google_settings_speedkmh);
                         return true;
@@ -910,7 +912,7 @@ namespace SpeedKop
                 // The advert dialog receives the loader by reference, and that loader is shown
                 // above it while the advert loads.
                 Advertisement dialogFragment = new Advertisement(ref pd_advert);
-                dialogFragment.Show(transaction, WsClasses.fragment_advert);
+                RunOnUiThread(() => dialogFragment.Show(transaction, WsClasses.fragment_advert));
                 RunOnUiThread(AdvertLoadedTransition);
             }
         }

@@ -22,13 +22,20 @@ namespace SpeedKop
         string strMessage = string.Empty;
 
         /// <summary>
-        /// The texts are kept in fields and only applied when the view is created.
+        /// The texts are kept in Arguments, which the framework keeps when it re-creates the
+        /// dialog, and only applied when the view is created.
         /// </summary>
         public Notifications(string Title, string SubTitle, string Message)
         {
-            strTitle = Title;
-            strSubTitle = SubTitle;
-            strMessage = Message;
+            Arguments = new Bundle();
+            Arguments.PutString("Title", Title);
+            Arguments.PutString("SubTitle", SubTitle);
+            Arguments.PutString("Message", Message);
+        }
+
+        /// <summary>Used by the framework when it re-creates the dialog.</summary>
+        public Notifications()
+        {
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -38,6 +45,10 @@ namespace SpeedKop
 
             try
             {
+                strTitle = Arguments.GetString("Title");
+                strSubTitle = Arguments.GetString("SubTitle");
+                strMessage = Arguments.GetString("Message");
+
                 // The window title is removed because the layout draws its own title.
                 Dialog.Window.RequestFeature(Android.Views.WindowFeatures.NoTitle);                
 

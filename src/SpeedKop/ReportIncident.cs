@@ -295,7 +295,7 @@ namespace SpeedKop
                 // The advert gets the loader so it can dismiss it when the ad loads or closes. The
                 // loader is shown only after the dialog is queued.
                 Advertisement dialog = new Advertisement(ref v_ad_loader);
-                dialog.Show(transaction, Constant.c_myAdvertisement);
+                RunOnUiThread(() => dialog.Show(transaction, Constant.c_myAdvertisement));
 
                 RunOnUiThread(new Action(ShowLoadDialog));
             }
@@ -533,7 +533,7 @@ namespace SpeedKop
                             date_created = v_date_created
                         };
 
-                        HttpClient client = new HttpClient();
+                        using HttpClient client = new HttpClient();
 
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(Constant.c_client_accept_header));
@@ -545,7 +545,7 @@ namespace SpeedKop
 
                         // .Result blocks this pool thread until the reply arrives, which keeps the
                         // UI thread free.
-                        HttpResponseMessage response = client.PostAsync(WsClasses.GetWsLink() + Constant.WsReportIncident, contentData).Result;
+                        using HttpResponseMessage response = client.PostAsync(WsClasses.GetWsLink() + Constant.WsReportIncident, contentData).Result;
 
                         if (dialog != null)
                         {
@@ -572,7 +572,7 @@ namespace SpeedKop
                             {
                                 Android.App.FragmentTransaction transaction = FragmentManager.BeginTransaction();
                                 ReportIncidentOkayDialog okay = new ReportIncidentOkayDialog(Constant.c_ReportIncidentSuccessTitle, Constant.c_ReportIncidentSuccessMessage1, Constant.c_ReportIncidentSuccessMessage2, this, true);
-                                okay.Show(transaction, Constant.c_ReportIncidentOkayDialogTitle);
+                                RunOnUiThread(() => okay.Show(transaction, Constant.c_ReportIncidentOkayDialogTitle));
                             }
 
                         }
@@ -584,15 +584,15 @@ namespace SpeedKop
                                 // closeDialog is false on rejection, so the form stays open with
                                 // its data for another try.
                                 ReportIncidentOkayDialog okay = new ReportIncidentOkayDialog(Constant.c_ReportIncidentSuccessTitle, Constant.c_ReportIncidentFailedMessage1, Constant.c_ReportIncidentSuccessMessage2, this, false);
-                                okay.Show(transaction, Constant.c_ReportIncidentOkayDialogTitle);
+                                RunOnUiThread(() => okay.Show(transaction, Constant.c_ReportIncidentOkayDialogTitle));
 
                             }
 
                             Tools.LogException(new Exception(Constant.c_ReportIncidentErrorInAPI + jsonData.device_id));
                         }
 
-                        // These disposals are reached only on the path where the service is up; a
-                        // thrown exception skips them.
+                        // The client and response are also released by their using declarations
+                        // when the post throws; the telephony wrapper only here.
                         if (client != null)
                         {
                             client.Dispose();
@@ -624,7 +624,7 @@ namespace SpeedKop
                         {
                             Android.App.FragmentTransaction transaction = FragmentManager.BeginTransaction();
                             ReportIncidentOkayDialog okay = new ReportIncidentOkayDialog(Constant.c_ReportIncidentSuccessTitle, Constant.c_ReportIncidentSavedMessage1, Constant.c_ReportIncidentSuccessMessage2, this, true);
-                            okay.Show(transaction, Constant.c_ReportIncidentOkayDialogTitle);
+                            RunOnUiThread(() => okay.Show(transaction, Constant.c_ReportIncidentOkayDialogTitle));
                         }
 
                     }
@@ -643,7 +643,7 @@ namespace SpeedKop
                     {
                         Android.App.FragmentTransaction transaction = FragmentManager.BeginTransaction();
                         Notifications notice = new Notifications(Constant.c_NoInternetTitle, Constant.c_NoInternetSubtitle, Constant.c_NoInternetMessage);
-                        notice.Show(transaction, Constant.c_ResetSpeedNoticeFragment);
+                        RunOnUiThread(() => notice.Show(transaction, Constant.c_ResetSpeedNoticeFragment));
                     }
                 }
 
@@ -652,6 +652,18 @@ namespace SpeedKop
             {
                 Tools.LogException(ex);
 
+                // A failed post closes the progress dialog and leaves the form open for another try.
+                if (dialog != null)
+                {
+                    dialog.Dismiss();
+                }
+
+                if (FragmentManager.FindFragmentByTag(Constant.c_ReportIncidentOkayDialogTitle) == null & v_isVisible == true)
+                {
+                    Android.App.FragmentTransaction transaction = FragmentManager.BeginTransaction();
+                    ReportIncidentOkayDialog okay = new ReportIncidentOkayDialog(Constant.c_ReportIncidentSuccessTitle, Constant.c_ReportIncidentFailedMessage1, Constant.c_ReportIncidentSuccessMessage2, this, false);
+                    RunOnUiThread(() => okay.Show(transaction, Constant.c_ReportIncidentOkayDialogTitle));
+                }
             }
 
         }

@@ -26,13 +26,21 @@ namespace SpeedKop
         private ReportIncident objReportIncidentForm = null;
 
         //Passes the message onto the dialog
+        // The texts and the close flag are kept in Arguments, which the framework keeps when it
+        // re-creates the dialog.
         public ReportIncidentOkayDialog(string title, string subtitle, string message, ReportIncident SavedIncidentsForm, bool closeDialog)
         {
-            v_title = title;
-            v_subtitle = subtitle;
-            v_message = message;
+            Arguments = new Bundle();
+            Arguments.PutString("title", title);
+            Arguments.PutString("subtitle", subtitle);
+            Arguments.PutString("message", message);
             objReportIncidentForm = SavedIncidentsForm;
-            v_close_dialog = closeDialog;
+            Arguments.PutBoolean("closeDialog", closeDialog);
+        }
+
+        // Used by the framework when it re-creates the dialog over a re-created form.
+        public ReportIncidentOkayDialog()
+        {
         }
 
         //Overridden method which generates and manages the whole dialog object and user interactions
@@ -45,6 +53,12 @@ namespace SpeedKop
 
             try
             {
+                v_title = Arguments.GetString("title");
+                v_subtitle = Arguments.GetString("subtitle");
+                v_message = Arguments.GetString("message");
+                v_close_dialog = Arguments.GetBoolean("closeDialog");
+                objReportIncidentForm = (ReportIncident)Activity;
+
                 //Creates the view for the dialog and instantiates the UI controls/object
                 Dialog.Window.RequestFeature(WindowFeatures.NoTitle);
                 tv_title = view.FindViewById<TextView>(Resource.Id.tv_okay_dialog_title);

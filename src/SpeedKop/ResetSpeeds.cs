@@ -233,14 +233,12 @@ namespace SpeedKop
 
         /// <summary>
         /// Saves the typed limit. An mph value is converted to km before storing, so the store
-        /// always holds km. An empty field shows a notice instead.
+        /// always holds km. An empty or non-numeric field shows a notice instead.
         /// </summary>
         private void Btn_ResetLimit_Click(object sender, EventArgs e)
         {
-            if (et_speed_limit.Text.Trim() != string.Empty)
+            if (int.TryParse(et_speed_limit.Text.Trim(), out int v_speedLimit))
             {
-                // Non-numeric input throws here, and this handler has no catch around it.
-                int v_speedLimit = Convert.ToInt32(et_speed_limit.Text.Trim());
 
                 if (LocalDB.GetUnitType() == Constant.c_MiUnit)
                 {

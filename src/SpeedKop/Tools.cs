@@ -94,6 +94,8 @@ namespace SpeedKop
                         StringContent Content = new StringContent((JsonConvert.SerializeObject(ErrIP)).ToString(), Encoding.UTF8, "application/json");
                         Response = Client.PostAsync(WsClasses.GetWsLink() + "SaveErrors", Content).Result;
                         var Answer = Response.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
+                        Response.Dispose();
+                        Client.Dispose();
                     }
 
                 });
@@ -146,6 +148,8 @@ namespace SpeedKop
                         Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", ACCESS_TOKEN);
                         StringContent Content = new StringContent((JsonConvert.SerializeObject(ErrIP)).ToString(), Encoding.UTF8, "application/json");
                         Response = Client.PostAsync(WsClasses.GetWsLink() + "SaveErrorsApp", Content).Result;
+                        Response.Dispose();
+                        Client.Dispose();
                     }
 
                 });
@@ -349,6 +353,10 @@ namespace SpeedKop
                     catch (Exception ex)
                     {
                         ex.ToString();
+                        if (client != null)
+                        {
+                            client.Dispose();
+                        }
                     }
 
                     TryRetry++;

@@ -112,8 +112,8 @@ namespace SpeedKop
 
         //Menu titles (Resources/menu/toolbar_hamburger.xml)
         public const string hamburger_learnmore = "Learn more";
-        public const string hamburger_mphunit = "Speed in km/h";
-        public const string hamburger_kmhunit = "Speed in mph";
+        public const string hamburger_mphunit = "Speed in mph";
+        public const string hamburger_kmhunit = "Speed in km/h";
         public const string hamburger_resetmaxspeed = "Reset max speed";
 
         //Analytics screen names

@@ -84,6 +84,9 @@ namespace Android.App
     {
         internal Activity Host;
 
+        public Bundle Arguments { get; set; }
+        public Activity Activity => Host;
+
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public void StartActivity(Intent intent) => Device.StartActivity(intent);
     }

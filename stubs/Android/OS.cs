@@ -118,6 +118,10 @@ namespace Android.OS
         readonly Dictionary<string, string> values = new Dictionary<string, string>();
         public void PutString(string key, string value) => values[key] = value;
         public string GetString(string key) => values.TryGetValue(key, out var v) ? v : null;
+        public void PutBoolean(string key, bool value) => values[key] = value.ToString();
+        public bool GetBoolean(string key) => values.TryGetValue(key, out var v) && bool.Parse(v);
+        public void PutInt(string key, int value) => values[key] = value.ToString();
+        public int GetInt(string key) => values.TryGetValue(key, out var v) ? int.Parse(v) : 0;
     }
 
     public static class Build

@@ -23,6 +23,8 @@ namespace WebService
 
         /// <summary>When set, no token is issued, so the app takes its "service down" branches.</summary>
         public bool RefuseTokens;
+        /// <summary>When set, a token is issued but each service post's reply is cut off after one byte, as on a network failure.</summary>
+        public bool DropPosts;
         public readonly List<(string endpoint, JToken record)> Records = new List<(string, JToken)>();
         public Action<string> Print = Console.WriteLine;
 
@@ -64,6 +66,7 @@ namespace WebService
             else if (path == "/Authenticate") reply = Authenticate(body);
             else if (!path.StartsWith(Services)) { status = 404; reply = ""; }
             else if (!Authorized(request.Headers["Authorization"])) { status = 401; reply = "\"Authorization has been denied for this request.\""; }
+            else if (DropPosts) { context.Response.ContentLength64 = 100; context.Response.OutputStream.Write(new byte[1]); context.Response.Abort(); return; }
             else reply = Accept(path.Substring(Services.Length), body);
             context.Response.StatusCode = status;
             using (var writer = new StreamWriter(context.Response.OutputStream)) writer.Write(reply);

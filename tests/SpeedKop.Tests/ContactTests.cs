@@ -70,6 +70,18 @@ namespace SpeedKop.Tests
         }
 
         [Fact]
+        public void ContactUs_FailedPostClosesTheLoaderAndSaysSo()
+        {
+            Online();
+            Service.DropPosts = true;
+            Launch();
+            Device.Tap("ll_btncontactus");
+            Fill("Ann", "Lee", "ann@example.com", "Hello");
+            Until(() => Text("textViewCUODMessage").StartsWith("Sorry, your message could not be sent."));
+            Assert.DoesNotContain("progress:", Device.Screen());
+        }
+
+        [Fact]
         public void ContactUs_FacebookIconOpensThePageOutsideTheApp()
         {
             Launch();

@@ -56,7 +56,7 @@ namespace SpeedKop.Tests
             var scheduled = DateTime.Parse(Sql("SELECT DateToShow FROM Rated").Single());
             Assert.InRange(scheduled, DateTime.Now.AddHours(5).AddMinutes(-1), DateTime.Now.AddHours(5));
 
-            Sql("UPDATE Rated SET IsShow = 1, DateToShow = $1", Ago(TimeSpan.FromSeconds(1)));
+            Sql("UPDATE Rated SET DateToShow = $1", Ago(TimeSpan.FromSeconds(1)));
             Assert.True(LocalDB.MustShowRateDialog());
             LocalDB.RatedApp(true);
             Assert.False(LocalDB.MustShowRateDialog());
@@ -76,7 +76,7 @@ namespace SpeedKop.Tests
         }
 
         [Fact]
-        public void User_AddedOnceUndoKeepsTheTableAndDetailsAreKept()
+        public void User_AddedOnceDetailsAreKeptAndUndoLetsItRegisterAgain()
         {
             Assert.False(LocalDB.UserExists("1"));
             Assert.True(LocalDB.AddUser("1"));
@@ -86,8 +86,8 @@ namespace SpeedKop.Tests
             Assert.Equal(("Ann", "Lee", "ann@example.com"), (user.name, user.surname, user.email));
 
             LocalDB.UndoUserRegisteration();
-            Assert.True(LocalDB.UserExists("1"));
-            Assert.Empty(Sql("SELECT * FROM User"));
+            Assert.False(LocalDB.UserExists("1"));
+            Assert.True(LocalDB.AddUser("1"));
         }
     }
 }

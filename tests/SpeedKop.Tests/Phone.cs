@@ -52,6 +52,7 @@ namespace SpeedKop.Tests
             Thread.Sleep(wasOnline ? 4000 : 300);
             File.Delete(database);
             Service.RefuseTokens = false;
+            Service.DropPosts = false;
             lock (Service.Records) Service.Records.Clear();
             Device.NetworkOn = false;
         }

@@ -74,6 +74,21 @@ namespace SpeedKop.Tests
         }
 
         [Fact]
+        public void Report_FailedPostClosesTheLoaderAndKeepsTheForm()
+        {
+            Online();
+            Service.DropPosts = true;
+            OpenReport();
+            Device.Type("et_number_plate", "xyz987gp");
+            Device.Type("et_comments", "Speeding");
+            Device.Tap("btn_report_incident1");
+            Until(() => Text("tv_okay_dialog_subtitle") == Constant.c_ReportIncidentFailedMessage1);
+            Assert.DoesNotContain("progress:", Device.Screen());
+            Device.Tap("btn_okay_view_report_btn");
+            Assert.Equal("xyz987gp", Text("et_number_plate"));
+        }
+
+        [Fact]
         public void Report_OfflineShowsTheNoInternetNotice()
         {
             OpenReport();

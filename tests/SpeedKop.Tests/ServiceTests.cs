@@ -87,6 +87,20 @@ namespace SpeedKop.Tests
         }
 
         [Fact]
+        public void Resubmission_KeepsWhatTheServiceRejects()
+        {
+            LocalDB.StoreFailedContactUs("1", "", "No address", "Ann", "Lee");
+            LocalDB.StoreFailedReportIncidents("1", "28", "-26.2", "97", Constant.c_no_speed, "NO1GP", "", "");
+            LocalDB.StoreFailedReportIncidents("1", "28", "-26.2", "97", Constant.c_no_speed, "QQ11GP", "Tailgating", "");
+            Online();
+            Launch();
+
+            Until(() => Sql("SELECT no_plate FROM ReportedIncidents").SequenceEqual(new[] { "NO1GP" }), 45);
+            Assert.Equal("QQ11GP", (string)Assert.Single(Service.Received("ReportIncident"))["no_plate"]);
+            Assert.Equal(new[] { "No address" }, Sql("SELECT message FROM ContactUs"));
+        }
+
+        [Fact]
         public void Registration_FirstStartPostsTheAccountOnce()
         {
             Online();

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Android.Host;
 using Android.Locations;
 using Xunit;
@@ -47,16 +48,22 @@ namespace SpeedKop.Tests
             Assert.Equal("97", Text("txtspeed"));
             Assert.Equal("97", Text("txtmaxspeed"));
             Assert.Equal("0.11", Text("txtdistance"));
+            StoreTimerTicks();
 
-            Device.Menu(WsClasses.hamburger_kmhunit);
+            Device.Menu("Speed in mph");
             Device.Fix(-26.202, 28.0, 25);
             Assert.Equal("60", Text("txtspeed"));
             Assert.Equal("mph", Text("txtunit"));
             Assert.Equal("0.14", Text("txtdistance"));
+            StoreTimerTicks();
+            Assert.Equal(new[] { "97|0", "0|60" }, Sql("SELECT speed_kmh || '|' || speed_mph FROM SpeedHistory"));
 
             Until(() => Text("txtspeed") == WsClasses.CurrentSpeedInitial, 6);
             Assert.Equal("97", LocalDB.GetSpeedMaxes().max_speed);
         }
+
+        /// <summary>The two-minute store timer's tick, without the wait.</summary>
+        static void StoreTimerTicks() => typeof(MainActivity).GetMethod("UpdateSpeedTimerEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Device.Top, new object[] { null, null });
 
         [Theory]
         [InlineData(2.5f, "9")]
@@ -108,11 +115,13 @@ namespace SpeedKop.Tests
         public void MainMenu_OpensAboutAndResetSpeedsAndSwitchesUnits()
         {
             Launch();
-            Device.Menu(WsClasses.hamburger_kmhunit);
+            Device.Menu("Speed in mph");
             Assert.Equal("mph", Text("lblmaxspeed"));
             Assert.Equal("miles", Text("lbldistance"));
-            Device.Menu(WsClasses.hamburger_mphunit);
+            Assert.True(Shown("analytics: screenview " + WsClasses.google_settings_speedmph));
+            Device.Menu("Speed in km/h");
             Assert.Equal("km/h", Text("lblmaxspeed"));
+            Assert.True(Shown("analytics: screenview " + WsClasses.google_settings_speedkmh));
 
             Device.Menu(WsClasses.hamburger_learnmore);
             Assert.IsType<AboutApp>(Device.Top);
@@ -181,6 +190,11 @@ namespace SpeedKop.Tests
             Device.Tap("btn_save_speed_limit");
             Assert.Equal(Constant.c_ResetSpeedAlertMessage, Text("textViewNFGeneralMessage"));
             Device.Tap("btnNFGeneralOkay");
+            Device.Type("et_speed_limit", "fifty");
+            Device.Tap("btn_save_speed_limit");
+            Assert.Equal(Constant.c_ResetSpeedAlertMessage, Text("textViewNFGeneralMessage"));
+            Assert.Equal("0", LocalDB.GetSpeedMaxes().speed_limit);
+            Device.Tap("btnNFGeneralOkay");
             Device.Menu(Constant.c_KmPerHour);
             Assert.Equal(Constant.c_resetSpeedLimitKm, Text("tv_speedlimit_label"));
         }
@@ -189,7 +203,7 @@ namespace SpeedKop.Tests
         public void RateUs_ShownWhenDue_YesOpensStore_NoPostpones()
         {
             LocalDB.RatedApp(false);
-            Sql("UPDATE Rated SET IsShow = 1, DateToShow = $1", Ago(TimeSpan.FromMinutes(1)));
+            Sql("UPDATE Rated SET DateToShow = $1", Ago(TimeSpan.FromMinutes(1)));
             Launch();
             Device.Tap("btnRateUsYes");
             Assert.True(Shown("intent outside the app: android.intent.action.VIEW https://play.google.com/store/apps/details"));
@@ -200,6 +214,7 @@ namespace SpeedKop.Tests
             Launch(allow: null);
             Device.Tap("btnRateUsNo");
             Assert.StartsWith(DateTime.Now.AddDays(2).ToString("yyyy-MM-dd"), Sql("SELECT DateToShow FROM Rated")[0]);
+            Assert.Equal("1", Sql("SELECT IsShow FROM Rated")[0]);
             Assert.False(LocalDB.MustShowRateDialog());
         }
 

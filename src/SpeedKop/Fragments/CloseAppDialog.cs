@@ -19,13 +19,19 @@ namespace SpeedKop.Fragments
         GravityFlags messageGravity;
         Activity activity;
 
+        /// <summary>The texts are kept in Arguments, which the framework keeps when it re-creates the dialog.</summary>
         public CloseAppDialog(string Title, string SubTitle, string Message, GravityFlags MessageGravity, Activity activity)
         {
-            strTitle = Title;
-            strSubTitle = SubTitle;
-            strMessage = Message;
-            messageGravity = MessageGravity;
-            this.activity = activity;
+            Arguments = new Bundle();
+            Arguments.PutString("Title", Title);
+            Arguments.PutString("SubTitle", SubTitle);
+            Arguments.PutString("Message", Message);
+            Arguments.PutInt("MessageGravity", (int)MessageGravity);
+        }
+
+        /// <summary>Used by the framework when it re-creates the dialog.</summary>
+        public CloseAppDialog()
+        {
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -35,6 +41,12 @@ namespace SpeedKop.Fragments
 
             try
             {
+                strTitle = Arguments.GetString("Title");
+                strSubTitle = Arguments.GetString("SubTitle");
+                strMessage = Arguments.GetString("Message");
+                messageGravity = (GravityFlags)Arguments.GetInt("MessageGravity");
+                activity = Activity;
+
                 Dialog.Window.RequestFeature(WindowFeatures.NoTitle);
 
                 txtTitle = view.FindViewById<TextView>(Resource.Id.textViewCADTitle);

@@ -19,13 +19,19 @@ namespace SpeedKop.Fragments
         ContactUs contactUsForm;
         bool closeForm;
 
+        /// <summary>The texts are kept in Arguments, which the framework keeps when it re-creates the dialog.</summary>
         public ContactUsOkayDialog(string Title, string Message, string ButtonText, ContactUs ContactUsForm, bool CloseForm)
         {
-            strTitle = Title;
-            strMessage = Message;
-            strButtonText = ButtonText;
-            contactUsForm = ContactUsForm;
-            closeForm = CloseForm;
+            Arguments = new Bundle();
+            Arguments.PutString("Title", Title);
+            Arguments.PutString("Message", Message);
+            Arguments.PutString("ButtonText", ButtonText);
+            Arguments.PutBoolean("CloseForm", CloseForm);
+        }
+
+        /// <summary>Used by the framework when it re-creates the dialog.</summary>
+        public ContactUsOkayDialog()
+        {
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -35,6 +41,12 @@ namespace SpeedKop.Fragments
 
             try
             {
+                strTitle = Arguments.GetString("Title");
+                strMessage = Arguments.GetString("Message");
+                strButtonText = Arguments.GetString("ButtonText");
+                closeForm = Arguments.GetBoolean("CloseForm");
+                contactUsForm = (ContactUs)Activity;
+
                 Dialog.Window.RequestFeature(WindowFeatures.NoTitle);
 
                 txtTitle = view.FindViewById<TextView>(Resource.Id.textViewCUODTitle);
