@@ -80,12 +80,12 @@ namespace SpeedKop
         private System.Timers.Timer _storeSpeedTimer;
         private System.Timers.Timer _ReSubmitFailedTransactionsTimer;
         private System.Timers.Timer _showAdvertisementTimer;
-        private System.Timers.Timer _ReSubmitFailedTransactionstFlashTextTimer;
+        private System.Timers.Timer _flashSpeedLimitTimer;
         private LocationManager _locationManager;
 
-        DateTime _lastClickTime;
+        DateTime _lastMovingFixTime;
         private bool _isSpeedLimitHidden;
-        private bool _IsCallPlayAlarm = false;
+        private bool _isAlarmPlaying = false;
         private AnalyticsApplication _app;
         private Tracker _tracker;
 
@@ -207,8 +207,8 @@ namespace SpeedKop
                     //Start the device registration service
                     if (IsPlayServicesAvailable())
                     {
-                        Intent alertIntent = new Intent(this, typeof(PushServices.DeviceRegistrationService));
-                        this.StartService(alertIntent);
+                        Intent registrationIntent = new Intent(this, typeof(PushServices.DeviceRegistrationService));
+                        this.StartService(registrationIntent);
                     }
                 }
             }
@@ -295,7 +295,7 @@ namespace SpeedKop
         {
             try
             {
-                string txtReturnMessage = "";
+                string accessToken = "";
                 TelephonyManager mTelephonyMgr;
                 mTelephonyMgr = (TelephonyManager)GetSystemService(Context.TelephonyService);
 
@@ -305,9 +305,9 @@ namespace SpeedKop
 
                 if (!LocalDB.UserExists(WsClasses.device_id))
                 {
-                    // IsServiceUp fills txtReturnMessage. That text is then sent as the
+                    // IsServiceUp fills accessToken. That text is then sent as the
                     // authorization credential for the account post.
-                    if (Tools.IsInternetAvailable() && Tools.IsServiceUp(ref txtReturnMessage, WsClasses.device_id))
+                    if (Tools.IsInternetAvailable() && Tools.IsServiceUp(ref accessToken, WsClasses.device_id))
                     {
                         WsClasses.NewUserInput account = new WsClasses.NewUserInput()
                         {
@@ -322,7 +322,7 @@ namespace SpeedKop
                         using HttpClient client = new HttpClient();
                         client.DefaultRequestHeaders.Accept.Clear();
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(WsClasses.APIFormat));
-                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(WsClasses.authenticationType, txtReturnMessage);
+                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(WsClasses.authenticationType, accessToken);
 
                         var content = new StringContent(JsonConvert.SerializeObject(account).ToString(), Encoding.UTF8, WsClasses.APIFormat);
                         // The blocking .Result calls are acceptable only because this method is
@@ -346,7 +346,7 @@ namespace SpeedKop
                         if (client != null) client.Dispose();
                         if (Response != null) Response.Dispose();
                     }
-                    else if (txtReturnMessage == WsClasses.IsUpdateAvailable)
+                    else if (accessToken == WsClasses.IsUpdateAvailable)
                         LocalDB.AddUser(WsClasses.device_id);
                 }
             }
@@ -368,7 +368,7 @@ namespace SpeedKop
                 // If no moving fix has arrived for three seconds, the speed readout is cleared and
                 // this timer stops. OnLocationChanged restarts it on the next moving fix. Timer
                 // events run off the UI thread, so the view change is posted with RunOnUiThread.
-                if ((DateTime.Now - _lastClickTime).TotalSeconds >= 3)
+                if ((DateTime.Now - _lastMovingFixTime).TotalSeconds >= 3)
                 {
                     RunOnUiThread(ResetSpeedDisplay);
                     _updateSpeedtimer.Stop();
@@ -380,10 +380,10 @@ namespace SpeedKop
                 Tools.LogException(ex);
             }
         }
-        /// <summary>Handles the <see cref="E:UpdateSpeedTimerEvent" /> event.</summary>
+        /// <summary>Handles the <see cref="E:StoreSpeedTimerEvent" /> event.</summary>
         /// <param name="source">The source of the event.</param>
         /// <param name="e">The <see cref="ElapsedEventArgs"/> instance containing the event data.</param>
-        private void UpdateSpeedTimerEvent(object source, ElapsedEventArgs e)
+        private void StoreSpeedTimerEvent(object source, ElapsedEventArgs e)
         {
             TelephonyManager mTelephonyMgr = null;
 
@@ -463,7 +463,7 @@ namespace SpeedKop
         /// <summary>Flashes the speed limit while the speed limit is exceeded.</summary>
         /// <param name="source">The source of the event.</param>
         /// <param name="e">The <see cref="ElapsedEventArgs"/> instance containing the event data.</param>
-        private void ReSubmitFailedTransactionsFlashTextTimerEvent(object source, ElapsedEventArgs e)
+        private void FlashSpeedLimitTimerEvent(object source, ElapsedEventArgs e)
         {
             try
             {
@@ -485,7 +485,7 @@ namespace SpeedKop
                     }
                 }
                 else
-                    _ReSubmitFailedTransactionstFlashTextTimer.Enabled = false;
+                    _flashSpeedLimitTimer.Enabled = false;
             }
             catch (Exception ex)
             {
@@ -568,23 +568,23 @@ namespace SpeedKop
                             // part of this request chain.
                             if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation) == Android.Content.PM.Permission.Denied)
                             {
-                                ActivityCompat.RequestPermissions((Android.App.Activity)this, new String[] { Manifest.Permission.AccessFineLocation }, 1);
+                                ActivityCompat.RequestPermissions(this, new String[] { Manifest.Permission.AccessFineLocation }, 1);
                             }
                             else if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessNetworkState) == Android.Content.PM.Permission.Denied)
                             {
-                                ActivityCompat.RequestPermissions((Android.App.Activity)this, new String[] { Manifest.Permission.AccessNetworkState }, 1);
+                                ActivityCompat.RequestPermissions(this, new String[] { Manifest.Permission.AccessNetworkState }, 1);
                             }
                             else if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.Flashlight) == Android.Content.PM.Permission.Denied)
                             {
-                                ActivityCompat.RequestPermissions((Android.App.Activity)this, new String[] { Manifest.Permission.Flashlight }, 1);
+                                ActivityCompat.RequestPermissions(this, new String[] { Manifest.Permission.Flashlight }, 1);
                             }
                             else if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.ReceiveBootCompleted) == Android.Content.PM.Permission.Denied)
                             {
-                                ActivityCompat.RequestPermissions((Android.App.Activity)this, new String[] { Manifest.Permission.ReceiveBootCompleted }, 1);
+                                ActivityCompat.RequestPermissions(this, new String[] { Manifest.Permission.ReceiveBootCompleted }, 1);
                             }
                             else if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.WakeLock) == Android.Content.PM.Permission.Denied)
                             {
-                                ActivityCompat.RequestPermissions((Android.App.Activity)this, new String[] { Manifest.Permission.WakeLock }, 1);
+                                ActivityCompat.RequestPermissions(this, new String[] { Manifest.Permission.WakeLock }, 1);
                             }
                             else
                             {
@@ -674,7 +674,7 @@ namespace SpeedKop
         protected void OnResumeFunctions()
         {
             // The last-fix time is reset, so the three-second inactivity check starts from now.
-            _lastClickTime = DateTime.Now;
+            _lastMovingFixTime = DateTime.Now;
             // Each timer is created only once per activity instance. Later resumes only toggle
             // Enabled.
             if (_updateSpeedtimer == null)
@@ -690,7 +690,7 @@ namespace SpeedKop
             {
                 _storeSpeedTimer = new System.Timers.Timer();
                 _storeSpeedTimer.Interval = WsClasses.StoreSpeedIntervalManual();
-                _storeSpeedTimer.Elapsed += UpdateSpeedTimerEvent;
+                _storeSpeedTimer.Elapsed += StoreSpeedTimerEvent;
             }
             if (_ReSubmitFailedTransactionsTimer == null)
             {
@@ -698,12 +698,12 @@ namespace SpeedKop
                 _ReSubmitFailedTransactionsTimer.Interval = 5000;
                 _ReSubmitFailedTransactionsTimer.Elapsed += ReSubmitFailedTransactionsTimerEvent;
             }
-            if (_ReSubmitFailedTransactionstFlashTextTimer == null)
+            if (_flashSpeedLimitTimer == null)
             {
-                _ReSubmitFailedTransactionstFlashTextTimer = new System.Timers.Timer();
+                _flashSpeedLimitTimer = new System.Timers.Timer();
                 // 800 ms per toggle makes one full hide-and-show blink every 1.6 seconds.
-                _ReSubmitFailedTransactionstFlashTextTimer.Interval = 800;
-                _ReSubmitFailedTransactionstFlashTextTimer.Elapsed += ReSubmitFailedTransactionsFlashTextTimerEvent;
+                _flashSpeedLimitTimer.Interval = 800;
+                _flashSpeedLimitTimer.Elapsed += FlashSpeedLimitTimerEvent;
             }
             ExecuteLocationLoad();
 
@@ -785,20 +785,20 @@ namespace SpeedKop
         /// </returns>
         private bool CanGetLocation()
         {
-            bool hasWifi;
+            bool gpsEnabled;
             try
             {
                 // A null location service or a disabled GPS provider gives false, and so does any
                 // exception.
-                hasWifi = Android.App.Application.Context.GetSystemService(Context.LocationService) is LocationManager locationManager && locationManager.IsProviderEnabled(LocationManager.GpsProvider);
+                gpsEnabled = Android.App.Application.Context.GetSystemService(Context.LocationService) is LocationManager locationManager && locationManager.IsProviderEnabled(LocationManager.GpsProvider);
             }
             catch (Exception ex)
             {
                 Tools.LogException(ex);
-                hasWifi = false;
+                gpsEnabled = false;
             }
 
-            return hasWifi;
+            return gpsEnabled;
         }
         /// <summary>
         /// Resets the current speed display.
@@ -931,9 +931,9 @@ namespace SpeedKop
             {
                 // Location updates arrive about once a second. This flag keeps a new beep from
                 // starting until the previous one has completed.
-                if (!_IsCallPlayAlarm)
+                if (!_isAlarmPlaying)
                 {
-                    _IsCallPlayAlarm = true;
+                    _isAlarmPlaying = true;
 
                     AssetFileDescriptor descriptor = Assets.OpenFd("warning_beep.mp3");
                     MediaPlayer m_MediaPlayer = new MediaPlayer();
@@ -950,11 +950,11 @@ namespace SpeedKop
                             m_MediaPlayer.Release();
                             vibrator.Dispose();
 
-                            _IsCallPlayAlarm = false;
+                            _isAlarmPlaying = false;
                             // When the beep ends, flashing stops and both views are made visible
                             // again, so the limit is never left hidden. The next fix above the
                             // limit starts both again.
-                            _ReSubmitFailedTransactionstFlashTextTimer.Enabled = false;
+                            _flashSpeedLimitTimer.Enabled = false;
                             txtspeedlimit.Visibility = ViewStates.Visible;
                             lblspeedlimit.Visibility = ViewStates.Visible;
 
@@ -968,7 +968,7 @@ namespace SpeedKop
         }
         #endregion
         #region "Speedometer"
-        /// <summary>Displaies the max speeds.</summary>
+        /// <summary>Displays the max speeds.</summary>
         private void DisplayMaxSpeeds()
         {
 
@@ -1029,7 +1029,7 @@ namespace SpeedKop
             // This is the earth's circumference in km. The central angle divided by 2π gives the
             // fraction of it travelled, so one degree of latitude comes to about 40000 / 360 ≈
             // 111.1 km.
-            double R = 40000; //avg earth circumference
+            double circumference = 40000; //avg earth circumference
             double deg2rad(double deg) => deg * Math.PI / 180;
 
             double lat1 = deg2rad(location1.Latitude);
@@ -1043,7 +1043,7 @@ namespace SpeedKop
                 dLon = 2 * Math.PI - dLon;
 
             double angle = Math.Acos(Math.Sin(lat2) * Math.Sin(lat1) + Math.Cos(lat2) * Math.Cos(lat1) * Math.Cos(dLon));
-            return R * angle / (2 * Math.PI);
+            return circumference * angle / (2 * Math.PI);
         }
 
         /// <summary>Estimates distance in km between points</summary>
@@ -1092,7 +1092,7 @@ namespace SpeedKop
                             p_distance += MainActivity.CalculateDistance(_lastlocation, _currentLocation);
                         }
                         _lastlocation = _currentLocation;
-                        _lastClickTime = DateTime.Now;
+                        _lastMovingFixTime = DateTime.Now;
                         if (_updateSpeedtimer != null && !_updateSpeedtimer.Enabled)
                         {
                             _updateSpeedtimer.Enabled = true;
@@ -1136,8 +1136,8 @@ namespace SpeedKop
                         // A stored limit of 0 means no limit is set, so the alarm never triggers.
                         if (CurrentKmh > i_speedlimit && i_speedlimit != 0)
                         {
-                            if (!_ReSubmitFailedTransactionstFlashTextTimer.Enabled)
-                                _ReSubmitFailedTransactionstFlashTextTimer.Enabled = true;
+                            if (!_flashSpeedLimitTimer.Enabled)
+                                _flashSpeedLimitTimer.Enabled = true;
                             TriggerPlayAlarm();
                         }
 

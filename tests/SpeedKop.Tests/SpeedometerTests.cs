@@ -63,7 +63,7 @@ namespace SpeedKop.Tests
         }
 
         /// <summary>The two-minute store timer's tick, without the wait.</summary>
-        static void StoreTimerTicks() => typeof(MainActivity).GetMethod("UpdateSpeedTimerEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Device.Top, new object[] { null, null });
+        static void StoreTimerTicks() => typeof(MainActivity).GetMethod("StoreSpeedTimerEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Device.Top, new object[] { null, null });
 
         [Theory]
         [InlineData(2.5f, "9")]
