@@ -55,11 +55,11 @@ namespace SpeedKop
         //Reset speeds
         public const string c_ResetSpeedGA = "Reset Speeds - Opened";
         public const string c_resetKmh = "km/h";
-        public const string c_resetMxiles = "mph";
+        public const string c_resetMiles = "mph";
         public const string c_resetSpeedLimitKm = "Speed limit (km/h)";
-        public const string c_resetSpeedLimitMxiles = "Speed limit (mph)";
+        public const string c_resetSpeedLimitMiles = "Speed limit (mph)";
         public const string c_resetDistanceKm = "km";
-        public const string c_resetDistanceMxiles = "miles";
+        public const string c_resetDistanceMiles = "miles";
         public const string c_ResetMaximumSpeedsToast = "Maximum speed has been reset.";
         public const string c_ResetLimitToast = "Speed limit has been saved.";
         public const string c_SpeedPositionResetMessageToast = "Speed limit has been reset.";

@@ -23,8 +23,8 @@ namespace SpeedKop
          Theme = "@style/Theme.DesignDemo")]
     public class ResetSpeeds : AppCompatActivity
     {
-        private Button btn_ResetMax = null, btn_ResetLimit = null,btn_ResetDistance = null, btn_SaveLimitSpeed = null;
-        private TextView tv_MaxSpeed = null, tv_Distance = null,tv_SpeedUnit = null;
+        private Button btn_ResetMax = null, btn_SaveLimit = null,btn_ResetDistance = null, btn_ResetLimit = null;
+        private TextView tv_MaxSpeedUnit = null, tv_DistanceUnit = null,tv_SpeedLimitUnit = null;
         private TextView tv_max_speed = null, tv_distance = null ;
         private EditText et_speed_limit = null;
 
@@ -48,27 +48,24 @@ namespace SpeedKop
                 tv_max_speed = FindViewById<TextView>(Resource.Id.tv_maximum_speed_details);
                 tv_distance = FindViewById<TextView>(Resource.Id.tv_distance_travelled_details);
                 et_speed_limit = FindViewById<EditText>(Resource.Id.et_speed_limit);
-                tv_MaxSpeed = FindViewById<TextView>(Resource.Id.tv_settings_speed_unit);
-                tv_Distance = FindViewById<TextView>(Resource.Id.tv_settings_distance_unit);
-                tv_SpeedUnit = FindViewById<TextView>(Resource.Id.tv_speedlimit_label);
+                tv_MaxSpeedUnit = FindViewById<TextView>(Resource.Id.tv_settings_speed_unit);
+                tv_DistanceUnit = FindViewById<TextView>(Resource.Id.tv_settings_distance_unit);
+                tv_SpeedLimitUnit = FindViewById<TextView>(Resource.Id.tv_speedlimit_label);
 
 
                 btn_ResetMax = FindViewById<Button>(Resource.Id.btn_reset_max);
 
-                // The field names do not match their handlers: btn_save_speed_limit saves the
-                // limit and btn_reset_limit zeroes it. Keep these ids paired with the handlers
-                // bound below.
-                btn_ResetLimit = FindViewById<Button>(Resource.Id.btn_save_speed_limit);
+                btn_SaveLimit = FindViewById<Button>(Resource.Id.btn_save_speed_limit);
                 btn_ResetDistance = FindViewById<Button>(Resource.Id.btn_save_speed);
 
-                btn_SaveLimitSpeed = FindViewById<Button>(Resource.Id.btn_reset_limit);
+                btn_ResetLimit = FindViewById<Button>(Resource.Id.btn_reset_limit);
 
 
 
                 btn_ResetMax.Click += Btn_ResetMax_Click;
-                btn_ResetLimit.Click += Btn_ResetLimit_Click;
+                btn_SaveLimit.Click += Btn_SaveLimit_Click;
                 btn_ResetDistance.Click += Btn_ResetDistance_Click;
-                btn_SaveLimitSpeed.Click += Btn_SaveLimitSpeed_Click;
+                btn_ResetLimit.Click += Btn_ResetLimit_Click;
 
 
 
@@ -173,9 +170,9 @@ namespace SpeedKop
                     SpeedMaxes.distance = Convert.ToDouble(Tools.KilometerToMiles(SpeedMaxes.distance), CultureInfo.InvariantCulture).ToString(Constant.c_decimalStringFormat, CultureInfo.InvariantCulture);
 
 
-                    tv_MaxSpeed.Text = Constant.c_resetMxiles;
-                    tv_SpeedUnit.Text = Constant.c_resetSpeedLimitMxiles;
-                    tv_Distance.Text = Constant.c_resetDistanceMxiles;
+                    tv_MaxSpeedUnit.Text = Constant.c_resetMiles;
+                    tv_SpeedLimitUnit.Text = Constant.c_resetSpeedLimitMiles;
+                    tv_DistanceUnit.Text = Constant.c_resetDistanceMiles;
 
 
                     tv_distance.Text = SpeedMaxes.distance.Trim();
@@ -186,9 +183,9 @@ namespace SpeedKop
                 {
                     SpeedMaxes.distance = Convert.ToDouble(SpeedMaxes.distance, CultureInfo.InvariantCulture).ToString(Constant.c_decimalStringFormat, CultureInfo.InvariantCulture);
 
-                    tv_MaxSpeed.Text = Constant.c_resetKmh;
-                    tv_SpeedUnit.Text = Constant.c_resetSpeedLimitKm;
-                    tv_Distance.Text = Constant.c_resetDistanceKm;
+                    tv_MaxSpeedUnit.Text = Constant.c_resetKmh;
+                    tv_SpeedLimitUnit.Text = Constant.c_resetSpeedLimitKm;
+                    tv_DistanceUnit.Text = Constant.c_resetDistanceKm;
 
                     tv_distance.Text = SpeedMaxes.distance.Trim();
                     tv_max_speed.Text = SpeedMaxes.max_speed.Trim();
@@ -235,7 +232,7 @@ namespace SpeedKop
         /// Saves the typed limit. An mph value is converted to km before storing, so the store
         /// always holds km. An empty or non-numeric field shows a notice instead.
         /// </summary>
-        private void Btn_ResetLimit_Click(object sender, EventArgs e)
+        private void Btn_SaveLimit_Click(object sender, EventArgs e)
         {
             if (int.TryParse(et_speed_limit.Text.Trim(), out int v_speedLimit))
             {
@@ -262,9 +259,9 @@ namespace SpeedKop
         }
 
         /// <summary>
-        /// Despite its name, this handler zeroes the speed limit both in the field and in storage.
+        /// Zeroes the speed limit both in the field and in storage.
         /// </summary>
-        private void Btn_SaveLimitSpeed_Click(object sender, EventArgs e)
+        private void Btn_ResetLimit_Click(object sender, EventArgs e)
         {
             et_speed_limit.Text = Constant.c_default_zero;
             LocalDB.SetMaxSpeeds(0, LocalDB.SpeedMaxType.SpeedLimit);

@@ -161,7 +161,7 @@ namespace SpeedKop.Tests
             Device.Up();
             Assert.Equal("mph", Text("txtunit"));
             Device.Menu(WsClasses.hamburger_resetmaxspeed);
-            Assert.Equal(Constant.c_resetMxiles, Text("tv_settings_speed_unit"));
+            Assert.Equal(Constant.c_resetMiles, Text("tv_settings_speed_unit"));
         }
 
         [Fact]
