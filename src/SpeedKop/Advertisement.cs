@@ -29,7 +29,7 @@ namespace SpeedKop
         Tracker _Tracker;
 
         private ProgressDialog progress;
-        Timer t;
+        Timer closeTimer;
 
         #endregion
 
@@ -76,18 +76,18 @@ namespace SpeedKop
 
                 // The timer is only created the first time, so recreating the view does not start
                 // a second countdown.
-                if (t == null)
+                if (closeTimer == null)
                 {
-                    t = new Timer();
-                    t.Interval = 60000;    //1 Minute ...
-                    t.Elapsed += OnTimerTimeOut;
-                    t.Enabled = true;   //Starting the timer here.
+                    closeTimer = new Timer();
+                    closeTimer.Interval = 60000;    //1 Minute ...
+                    closeTimer.Elapsed += OnTimerTimeOut;
+                    closeTimer.Enabled = true;   //Starting the timer here.
                 }
                 #endregion
 
                 // The listener is given the same timer so that a loaded or closed ad stops the
                 // one-minute countdown.
-                mAdView.AdListener = new AdvertAdListener (ref progress, ref t);
+                mAdView.AdListener = new AdvertAdListener (ref progress, ref closeTimer);
             }
 
                 catch (Exception ex) {Tools.LogException (ex);}
@@ -122,7 +122,7 @@ namespace SpeedKop
             try
             {
                 // The timer is stopped first so it fires only once.
-                t.Enabled = false;
+                closeTimer.Enabled = false;
 
                 if (progress != null)
                 {
@@ -137,13 +137,13 @@ namespace SpeedKop
         private class AdvertAdListener : AdListener
         {
             ProgressDialog _pd;
-            Timer t;
+            Timer closeTimer;
 
             // Constructor  
-            public AdvertAdListener(ref ProgressDialog pd, ref Timer time)
+            public AdvertAdListener(ref ProgressDialog pd, ref Timer timer)
             {
                 _pd = pd;
-                t = time;
+                closeTimer = timer;
             }
 
             public override void OnAdLoaded()
@@ -155,7 +155,7 @@ namespace SpeedKop
                 if (_pd != null)
                 {
                     _pd.Dismiss ();
-                    t.Enabled = false;
+                    closeTimer.Enabled = false;
                 }
             }
 
@@ -164,7 +164,7 @@ namespace SpeedKop
                 if (_pd != null)
                 {
                     _pd.Dismiss ();
-                    t.Enabled = false;
+                    closeTimer.Enabled = false;
                 }
             }
         }

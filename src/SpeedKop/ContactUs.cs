@@ -209,8 +209,8 @@ namespace SpeedKop
 			// menu resource stops its branch from running.
 			if (item.TitleFormatted.ToString () == "about app")
 			{
-				Intent intentSurveys = new Intent(this, typeof(AboutApp));
-				StartActivity(intentSurveys); 
+				Intent intentAboutApp = new Intent(this, typeof(AboutApp));
+				StartActivity(intentAboutApp); 
 				return true;
 			}
 
@@ -369,8 +369,8 @@ namespace SpeedKop
 		{
 			// The send runs on a worker thread because it blocks on .Result for the HTTP call; the
 			// returned task is not awaited, so errors surface only through the catch inside
-			// ExecuteSendMesage.
-			Task.Factory.StartNew(() => ExecuteSendMesage ());
+			// ExecuteSendMessage.
+			Task.Factory.StartNew(() => ExecuteSendMessage ());
 		}
 			
 		protected void HideDialog ()
@@ -386,7 +386,7 @@ namespace SpeedKop
 				catch(Exception ex) {Tools.LogException (ex);}
 		}
 
-        private void ExecuteSendMesage()
+        private void ExecuteSendMessage()
         {
             try
             {
@@ -478,8 +478,8 @@ namespace SpeedKop
                     if (this.FragmentManager.FindFragmentByTag ("NoInternetDialog") == null && IsActive)
                     {
                         Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
-                        Notifications ctu = new Notifications("Internet!", "No Internet Access", "You are currently browsing in offline mode and no internet access could be found. Please ensure you have an active internet connection, to access this feature.");
-                        RunOnUiThread(() => ctu.Show(ft, "NoInternetDialog"));
+                        Notifications noInternetNotice = new Notifications("Internet!", "No Internet Access", "You are currently browsing in offline mode and no internet access could be found. Please ensure you have an active internet connection, to access this feature.");
+                        RunOnUiThread(() => noInternetNotice.Show(ft, "NoInternetDialog"));
                     }
                 }
             }

@@ -18,8 +18,8 @@ namespace SpeedKop
     {
         Button btnYes, btnNo;
         TextView txtConfirmation;
-        LinearLayout llPhones;
-        SavedIncidents randomDataHistory;
+        LinearLayout llIncidents;
+        SavedIncidents incidentsScreen;
         SavedIncidents.LoadRecords LoadRecords;
         SavedIncidents.IncidentAdapter incidentAdapter;
 
@@ -30,10 +30,10 @@ namespace SpeedKop
         /// The layout passed in is the visible list on the calling screen, and it is refilled here
         /// after a delete.
         /// </summary>
-        public DeleteConfirmation(ref LinearLayout llPhones, SavedIncidents rl, string incidentRefId, string noPlate)
+        public DeleteConfirmation(ref LinearLayout llIncidents, SavedIncidents incidentsScreen, string incidentRefId, string noPlate)
         {
-            this.llPhones = llPhones;
-            this.randomDataHistory = rl;
+            this.llIncidents = llIncidents;
+            this.incidentsScreen = incidentsScreen;
             // The incident is kept in Arguments, which the framework keeps when it re-creates the dialog.
             Arguments = new Bundle();
             Arguments.PutString("incidentRefId", incidentRefId);
@@ -54,8 +54,8 @@ namespace SpeedKop
 
             try
             {
-                this.randomDataHistory = (SavedIncidents)Activity;
-                this.llPhones = this.randomDataHistory.llIncidents;
+                this.incidentsScreen = (SavedIncidents)Activity;
+                this.llIncidents = this.incidentsScreen.llIncidents;
                 this.incidentRefId = Arguments.GetString("incidentRefId");
                 this.noPlate = Arguments.GetString("noPlate");
 
@@ -65,12 +65,11 @@ namespace SpeedKop
                 txtConfirmation.Text = "Are you sure you want to delete " + noPlate;
 
                 btnYes = view.FindViewById<Button>(Resource.Id.btnDCYes);
-                btnYes = view.FindViewById<Button>(Resource.Id.btnDCYes);
 
                 btnYes.Click += DeleteIncident;
 
                 btnNo = view.FindViewById<Button>(Resource.Id.btnDCNo);
-                btnNo.Click += ResetData;                   
+                btnNo.Click += CancelDelete;                   
             }
                 catch (Exception ex) {Tools.LogException (ex);}
 
@@ -83,10 +82,10 @@ namespace SpeedKop
 
             LoadRecords = new SavedIncidents.LoadRecords ();
             LoadRecords.LoadMoreItems();
-            incidentAdapter = new SavedIncidents.IncidentAdapter(this.randomDataHistory, LoadRecords, this.randomDataHistory);
+            incidentAdapter = new SavedIncidents.IncidentAdapter(this.incidentsScreen, LoadRecords, this.incidentsScreen);
             // The list is cleared before refilling so that rows which still exist are not
             // duplicated.
-            llPhones.RemoveAllViews();
+            llIncidents.RemoveAllViews();
 
             int itemCount = incidentAdapter.Count;
 
@@ -95,7 +94,7 @@ namespace SpeedKop
             for (int i = 0; i < itemCount; i++)
             {
                 View item = incidentAdapter.GetView(i, null, null);
-                llPhones.AddView(item);
+                llIncidents.AddView(item);
             }
         }
 
@@ -104,11 +103,11 @@ namespace SpeedKop
             // The record is deleted before the reload, so the rebuilt list no longer shows it.
             LocalDB.DeleteReportIncident (this.incidentRefId);
             GetIncidents ();
-            Toast.MakeText (this.randomDataHistory, "Incident has been successfully deleted.", ToastLength.Short).Show ();
+            Toast.MakeText (this.incidentsScreen, "Incident has been successfully deleted.", ToastLength.Short).Show ();
             this.Dismiss ();
         }
 
-        private void ResetData(object sender, EventArgs e)
+        private void CancelDelete(object sender, EventArgs e)
         {
             this.Dismiss ();
         }

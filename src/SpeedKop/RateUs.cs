@@ -78,8 +78,8 @@ namespace SpeedKop
 
             // Opens the store listing in whatever app handles the link.
             Android.Net.Uri uri = Android.Net.Uri.Parse ("https://play.google.com/store/apps/details?id=YOUR_APP_PACKAGE_ID");
-            Intent MyIntent1 = new Intent (Intent.ActionView, uri);
-            StartActivity (MyIntent1);
+            Intent storeIntent = new Intent (Intent.ActionView, uri);
+            StartActivity (storeIntent);
         }
 
         private void BtnNo_Click(object sender, EventArgs e)

@@ -44,7 +44,7 @@ namespace SpeedKop
         private string v_gps_longitude = string.Empty, v_gps_incident_id = string.Empty;
 
         private ProgressDialog dialog = null;
-        private Timer timer1;
+        private Timer advertisementTimer;
 
         private AnalyticsApplication application;
         private Tracker tracker;
@@ -86,11 +86,11 @@ namespace SpeedKop
                     v_gps_latitude = this.Intent.GetStringExtra("gps_latitude").ToString();
                 }
 
-                timer1 = new Timer();
+                advertisementTimer = new Timer();
                 // The interval comes from WsClasses. The timer only starts in OnResume, so the
                 // advert is timed from each time the screen becomes visible.
-                timer1.Interval = WsClasses.ShowAdvertOnLoadDelaySeconds();
-                timer1.Elapsed += Timer1_Elapsed;
+                advertisementTimer.Interval = WsClasses.ShowAdvertOnLoadDelaySeconds();
+                advertisementTimer.Elapsed += AdvertisementTimer_Elapsed;
 
                 btn_report = FindViewById<Button>(Resource.Id.btn_report_incident1);
                 btn_report.Click += Btn_report_Click;
@@ -168,12 +168,12 @@ namespace SpeedKop
         /// are not blank. On failure it writes the reason to the error label and closes any open
         /// progress dialog.
         /// </summary>
-        private bool FindFormError(bool vp_vehcile_plate_empty)
+        private bool IsFormComplete(bool vp_vehicle_plate_required)
         {
             bool ret = false;
 
             //check if incident has a vehicle plate
-            if (et_vehicle_number_plate.Text.Trim() != string.Empty || !vp_vehcile_plate_empty)
+            if (et_vehicle_number_plate.Text.Trim() != string.Empty || !vp_vehicle_plate_required)
             {
                 //check if incident has comments
                 if (et_comments.Text.Trim() != string.Empty)
@@ -264,11 +264,11 @@ namespace SpeedKop
         /// Runs on a timer thread. Disabling the timer makes the advert a one-shot until the next
         /// OnResume turns it back on.
         /// </summary>
-        private void Timer1_Elapsed(object sender, ElapsedEventArgs e)
+        private void AdvertisementTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
-                timer1.Enabled = false;
+                advertisementTimer.Enabled = false;
 
                 bool v_internetAvailable = Tools.IsInternetAvailable();
 
@@ -309,7 +309,7 @@ namespace SpeedKop
 
                 v_isVisible = true;
 
-                timer1.Enabled = true;
+                advertisementTimer.Enabled = true;
 
                 GAScreenTracking(Constant.c_ReportIncidentOnCreateFormGA);
 
@@ -377,7 +377,7 @@ namespace SpeedKop
         /// </summary>
         private void Btn_report_save_Click(object sender, EventArgs e)
         {
-            if (FindFormError(false) == true)
+            if (IsFormComplete(false) == true)
             {
                 // Any earlier progress dialog is closed first, so only one stays on screen.
                 if (dialog != null)
@@ -398,7 +398,7 @@ namespace SpeedKop
 
         private void Btn_report_Click(object sender, EventArgs e)
         {
-            if (FindFormError(true) == true)
+            if (IsFormComplete(true) == true)
             {
                 if (dialog != null)
                 {
@@ -480,7 +480,7 @@ namespace SpeedKop
         protected async void SendToServer()
         {
 
-            Task.Factory.StartNew(AsyncFunction);
+            Task.Factory.StartNew(PostIncident);
 
         }
 
@@ -489,7 +489,7 @@ namespace SpeedKop
         /// posts and checks for a "true" reply. The request is built from UI fields read off the UI
         /// thread.
         /// </summary>
-        protected void AsyncFunction()
+        protected void PostIncident()
         {
             try
             {
@@ -581,7 +581,7 @@ namespace SpeedKop
                             if (FragmentManager.FindFragmentByTag(Constant.c_ReportIncidentOkayDialogTitle) == null & v_isVisible == true)
                             {
                                 Android.App.FragmentTransaction transaction = FragmentManager.BeginTransaction();
-                                // closeDialog is false on rejection, so the form stays open with
+                                // closeForm is false on rejection, so the form stays open with
                                 // its data for another try.
                                 ReportIncidentOkayDialog okay = new ReportIncidentOkayDialog(Constant.c_ReportIncidentSuccessTitle, Constant.c_ReportIncidentFailedMessage1, Constant.c_ReportIncidentSuccessMessage2, this, false);
                                 RunOnUiThread(() => okay.Show(transaction, Constant.c_ReportIncidentOkayDialogTitle));

@@ -16,7 +16,7 @@ namespace SpeedKop
         private string v_title { get; set; }
         private string v_subtitle { get; set; }
         private string v_message { get; set; }
-        private bool v_close_dialog { get; set; }
+        private bool v_close_form { get; set; }
 
         private TextView tv_title = null;
         private TextView tv_subtitle = null;
@@ -28,14 +28,14 @@ namespace SpeedKop
         //Passes the message onto the dialog
         // The texts and the close flag are kept in Arguments, which the framework keeps when it
         // re-creates the dialog.
-        public ReportIncidentOkayDialog(string title, string subtitle, string message, ReportIncident SavedIncidentsForm, bool closeDialog)
+        public ReportIncidentOkayDialog(string title, string subtitle, string message, ReportIncident reportIncidentForm, bool closeForm)
         {
             Arguments = new Bundle();
             Arguments.PutString("title", title);
             Arguments.PutString("subtitle", subtitle);
             Arguments.PutString("message", message);
-            objReportIncidentForm = SavedIncidentsForm;
-            Arguments.PutBoolean("closeDialog", closeDialog);
+            objReportIncidentForm = reportIncidentForm;
+            Arguments.PutBoolean("closeForm", closeForm);
         }
 
         // Used by the framework when it re-creates the dialog over a re-created form.
@@ -56,7 +56,7 @@ namespace SpeedKop
                 v_title = Arguments.GetString("title");
                 v_subtitle = Arguments.GetString("subtitle");
                 v_message = Arguments.GetString("message");
-                v_close_dialog = Arguments.GetBoolean("closeDialog");
+                v_close_form = Arguments.GetBoolean("closeForm");
                 objReportIncidentForm = (ReportIncident)Activity;
 
                 //Creates the view for the dialog and instantiates the UI controls/object
@@ -71,9 +71,6 @@ namespace SpeedKop
                 tv_subtitle.Text = v_subtitle;
                 tv_message.Text = v_message;
 
-                // The button was already looked up above; the second lookup gets the same view, so
-                // only one Click handler is attached.
-                btn_view_report = view.FindViewById<Button>(Resource.Id.btn_okay_view_report_btn);
                 btn_view_report.Click += Btn_report_Click;
 
             }
@@ -95,8 +92,8 @@ namespace SpeedKop
             // about to close.
             Dismiss();
 
-            // v_close_dialog states whether the form is closed together with the dialog.
-            if (v_close_dialog)
+            // v_close_form states whether the form is closed together with the dialog.
+            if (v_close_form)
             {
                 objReportIncidentForm.Finish();
             }
