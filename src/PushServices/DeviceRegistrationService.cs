@@ -102,7 +102,7 @@ namespace PushServices
                }
                catch (System.Exception ex)
                {
-                   LocalDB.UndoUserRegisteration();
+                   LocalDB.UndoUserRegistration();
                    Tools.LogException(ex);
                }
            });

@@ -61,7 +61,7 @@ namespace SpeedKop
                 tAdvertisement = new System.Timers.Timer();
                 // The timer is created disabled; OnResume enables it, so the ad delay counts from
                 // each time the page becomes visible.
-                tAdvertisement.Interval = WsClasses.ShowAdvertOnLoadDelaySeconds();
+                tAdvertisement.Interval = WsClasses.ShowAdvertOnLoadDelayMilliseconds();
                 tAdvertisement.Elapsed += OnTAdvertisementEvent;
 
                 //Progress Dialog ...

@@ -72,7 +72,7 @@ namespace SpeedKop
                 txtError = FindViewById<TextView> (Resource.Id.textViewContactUsErrorDesc);
 
                 tAdvertisement = new System.Timers.Timer();
-                tAdvertisement.Interval = WsClasses.ShowAdvertOnLoadDelaySeconds();
+                tAdvertisement.Interval = WsClasses.ShowAdvertOnLoadDelayMilliseconds();
                 tAdvertisement.Elapsed += OnTAdvertisementEvent;
 
                 btnSendMessage = FindViewById<Button>(Resource.Id.btnContactUsSendMessage);
@@ -174,7 +174,7 @@ namespace SpeedKop
 
                 // Prefills the form from details saved by an earlier send; if nothing is stored
                 // the fields stay empty.
-                user = LocalDB.GetUserDetais();
+                user = LocalDB.GetUserDetails();
 
                 if (user != null)
                 {

@@ -162,7 +162,7 @@ namespace SpeedKop
         /// This drops the User table, so UserExists returns false after this call and AddUser
         /// registers the device again.
         /// </summary>
-        public static bool UndoUserRegisteration()
+        public static bool UndoUserRegistration()
         {
             //variable will be true to indicate no errors.
             bool b_Error = false;
@@ -495,18 +495,18 @@ namespace SpeedKop
                             } while (cursor.MoveToNext());
 
                             //Sql executed successfully now send call to webservice
-                            using (var cient = new HttpClient())
+                            using (var client = new HttpClient())
                             {
-                                cient.DefaultRequestHeaders.Accept.Clear();
-                                cient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                                cient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("SpeedKop", sToken);//sToken
+                                client.DefaultRequestHeaders.Accept.Clear();
+                                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("SpeedKop", sToken);//sToken
 
                                 // All selected rows go in one POST as a JSON array. The outcome is
                                 // therefore all or nothing for the whole batch.
                                 var oStringContent = new StringContent(JsonConvert.SerializeObject(oArrSpeedHistoryInput).ToString(), UTF8Encoding.UTF8, "application/json");
 
                                 //setup client
-                                HttpResponseMessage oResponseMessage = cient.PostAsync(WsClasses.GetWsLink() + "SpeedHistory", oStringContent).Result;
+                                HttpResponseMessage oResponseMessage = client.PostAsync(WsClasses.GetWsLink() + "SpeedHistory", oStringContent).Result;
                                 // The reply body is compared with its double quotes stripped, so a
                                 // JSON string "True" counts as success. Any other body, including
                                 // "true" in lower case, takes the failure branch.
@@ -529,11 +529,11 @@ namespace SpeedKop
                                 }
 
                                 //clean up
-                                if (cient != null)
+                                if (client != null)
                                 {
                                     // The using block disposes the client again. Calling Dispose
                                     // twice on HttpClient does no harm.
-                                    cient.Dispose();
+                                    client.Dispose();
                                 }
                                 if (oResponseMessage != null)
                                 {
@@ -731,11 +731,11 @@ namespace SpeedKop
                         if (Tools.IsInternetAvailable() && Tools.IsServiceUp(ref sToken, deviceId))
                         {
                             //SQL executed successfully now send call to webservice
-                            using (var cient = new HttpClient())
+                            using (var client = new HttpClient())
                             {
-                                cient.DefaultRequestHeaders.Accept.Clear();
-                                cient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                                cient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("SpeedKop", sToken);//sToken
+                                client.DefaultRequestHeaders.Accept.Clear();
+                                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("SpeedKop", sToken);//sToken
 
                                 //looping through all failed transactions
                                 do
@@ -752,7 +752,7 @@ namespace SpeedKop
                                     }).ToString(), UTF8Encoding.UTF8, "application/json");
 
                                     //setup client
-                                    HttpResponseMessage oResponseMessage = cient.PostAsync(WsClasses.GetWsLink() + "ContactUs", oStringContent).Result;
+                                    HttpResponseMessage oResponseMessage = client.PostAsync(WsClasses.GetWsLink() + "ContactUs", oStringContent).Result;
                                     // Only a row the service accepted leaves the queue.
                                     string results = oResponseMessage.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
                                     if (results == "Success!")
@@ -769,9 +769,9 @@ namespace SpeedKop
                                 } while (cursor.MoveToNext());//looping through all failed transactions
 
                                 //clean up
-                                if (cient != null)
+                                if (client != null)
                                 {
-                                    cient.Dispose();
+                                    client.Dispose();
                                 }
                             }
 
@@ -842,11 +842,11 @@ namespace SpeedKop
                         if (Tools.IsInternetAvailable() && Tools.IsServiceUp(ref sToken, deviceId))
                         {
                             //SQL executed successfully now send call to webservice
-                            using (var cient = new HttpClient())
+                            using (var client = new HttpClient())
                             {
-                                cient.DefaultRequestHeaders.Accept.Clear();
-                                cient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                                cient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("SpeedKop", sToken);//sToken
+                                client.DefaultRequestHeaders.Accept.Clear();
+                                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("SpeedKop", sToken);//sToken
 
                                 //looping through all failed transactions
                                 do
@@ -865,7 +865,7 @@ namespace SpeedKop
                                     }).ToString(), UTF8Encoding.UTF8, "application/json");
 
                                     //setup client
-                                    HttpResponseMessage oResponseMessage = cient.PostAsync(WsClasses.GetWsLink() + "ReportIncident", oStringContent).Result;
+                                    HttpResponseMessage oResponseMessage = client.PostAsync(WsClasses.GetWsLink() + "ReportIncident", oStringContent).Result;
                                     // As in SubmitContactUs, only a row the service accepted leaves the queue.
                                     string results = oResponseMessage.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
                                     if (results == "true")
@@ -882,9 +882,9 @@ namespace SpeedKop
                                 } while (cursor.MoveToNext());//looping through all failed transactions
 
                                 //clean up
-                                if (cient != null)
+                                if (client != null)
                                 {
-                                    cient.Dispose();
+                                    client.Dispose();
                                 }
                             }
 
@@ -1030,7 +1030,7 @@ namespace SpeedKop
         /// Returns null when the User table is missing or reading fails. Only the first row is
         /// read. An empty table makes GetString throw, which is logged, and null is returned.
         /// </summary>
-        public static UserDetails GetUserDetais()
+        public static UserDetails GetUserDetails()
         {
             UserDetails oUserDetails = null;
             SQLiteDatabase db = null;

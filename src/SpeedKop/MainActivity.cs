@@ -339,7 +339,7 @@ namespace SpeedKop
                         {
                             // On a non-success reply, any partial local registration is undone, so
                             // the next start tries again.
-                            LocalDB.UndoUserRegisteration();
+                            LocalDB.UndoUserRegistration();
                             Exception ex = new Exception(WsClasses.exceptioninmain_initializinguser + account.device_id);
                             Tools.LogException(ex);
                         }
@@ -354,7 +354,7 @@ namespace SpeedKop
             {
                 // Any failure, including a missing device id or a network error, also rolls back
                 // the local registration.
-                LocalDB.UndoUserRegisteration();
+                LocalDB.UndoUserRegistration();
                 Tools.LogException(ex2);
             }
         }
@@ -719,7 +719,7 @@ namespace SpeedKop
             {
                 _showAdvertisementTimer = new System.Timers.Timer();
                 // System.Timers.Timer interprets Interval in milliseconds.
-                _showAdvertisementTimer.Interval = WsClasses.ShowAdvertOnLoadDelaySeconds(); 
+                _showAdvertisementTimer.Interval = WsClasses.ShowAdvertOnLoadDelayMilliseconds(); 
                 _showAdvertisementTimer.Elapsed += ShowAdvertisementTimerEvent;
             }
         }

@@ -89,7 +89,7 @@ namespace SpeedKop
                 advertisementTimer = new Timer();
                 // The interval comes from WsClasses. The timer only starts in OnResume, so the
                 // advert is timed from each time the screen becomes visible.
-                advertisementTimer.Interval = WsClasses.ShowAdvertOnLoadDelaySeconds();
+                advertisementTimer.Interval = WsClasses.ShowAdvertOnLoadDelayMilliseconds();
                 advertisementTimer.Elapsed += AdvertisementTimer_Elapsed;
 
                 btn_report = FindViewById<Button>(Resource.Id.btn_report_incident1);

@@ -154,7 +154,7 @@ namespace SpeedKop
             //240 = 4 hours
             return 240;
         }
-        public static int ShowAdvertOnLoadDelaySeconds()
+        public static int ShowAdvertOnLoadDelayMilliseconds()
         {
             return 4 * 1000;
         }

@@ -82,10 +82,10 @@ namespace SpeedKop.Tests
             Assert.True(LocalDB.AddUser("1"));
             Assert.False(LocalDB.AddUser("1"));
             Assert.True(LocalDB.StoreUserDetails("Ann", "Lee", "ann@example.com"));
-            var user = LocalDB.GetUserDetais();
+            var user = LocalDB.GetUserDetails();
             Assert.Equal(("Ann", "Lee", "ann@example.com"), (user.name, user.surname, user.email));
 
-            LocalDB.UndoUserRegisteration();
+            LocalDB.UndoUserRegistration();
             Assert.False(LocalDB.UserExists("1"));
             Assert.True(LocalDB.AddUser("1"));
         }
