@@ -81,9 +81,9 @@ namespace PushServices
                        client.DefaultRequestHeaders.Accept.Clear();
                        client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", ACCESS_TOKEN);
-                       StringContent Content = new StringContent((JsonConvert.SerializeObject(GcmDetailsIp)).ToString(), Encoding.UTF8, "application/json");
+                       StringContent Content = new StringContent(JsonConvert.SerializeObject(GcmDetailsIp), Encoding.UTF8, "application/json");
                        using HttpResponseMessage Message = client.PostAsync(WsClasses.GetWsLink() + "SaveGCMDetails", Content).Result;
-                       var Answer = Message.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
+                       var Answer = Message.Content.ReadAsStringAsync().Result.Replace("\"", string.Empty);
                        if (Answer != "Ok")
                        {
                            Tools.LogException(new System.Exception("Registration GCM unable to save for DeviceID : " + GcmDetailsIp.device_id));

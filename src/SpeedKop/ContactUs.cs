@@ -416,10 +416,8 @@ namespace SpeedKop
                         client.DefaultRequestHeaders.Accept.Add (new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue ("application/json"));
                         client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue ("Bearer", strAccessToken);
 
-                        var myContent = JsonConvert.SerializeObject (input);
-                        var buffer = System.Text.Encoding.UTF8;
                         // The message fields are sent as a UTF-8 JSON body.
-                        var content = new StringContent (myContent.ToString (), buffer, "application/json");
+                        var content = new StringContent (JsonConvert.SerializeObject (input), System.Text.Encoding.UTF8, "application/json");
 
                         using var result = client.PostAsync (WsClasses.GetWsLink() + "v2/contactus", content).Result;
 
@@ -430,7 +428,7 @@ namespace SpeedKop
 
                         // The service reply may arrive as a JSON string, so quotes are stripped
                         // before comparing; any other body counts as a failure.
-                        if ((result.Content.ReadAsStringAsync().Result).ToString().Replace("\"", string.Empty) == "Success!")
+                        if (result.Content.ReadAsStringAsync().Result.Replace("\"", string.Empty) == "Success!")
                         {
                             // The dialog is shown only while the page is active and no result
                             // dialog is already open, so a reply that arrives after leaving shows
@@ -438,7 +436,7 @@ namespace SpeedKop
                             if (this.FragmentManager.FindFragmentByTag ("ContactUsOKAY") == null && IsActive)
                             {
                                 Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
-                                SpeedKop.Fragments.ContactUsOkayDialog cuod = new SpeedKop.Fragments.ContactUsOkayDialog("Contact Us", "Your message was successfully sent. Someone will get back to you as soon as possible.", "Ok", this, true);
+                                ContactUsOkayDialog cuod = new ContactUsOkayDialog("Contact Us", "Your message was successfully sent. Someone will get back to you as soon as possible.", "Ok", this, true);
                                 RunOnUiThread(() => cuod.Show(ft, "ContactUsOKAY"));
                             }
                         } 
@@ -447,7 +445,7 @@ namespace SpeedKop
                             if (this.FragmentManager.FindFragmentByTag ("ContactUsOKAY") == null && IsActive)
                             {
                                 Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
-                                ContactUsOkayDialog cuod = new SpeedKop.Fragments.ContactUsOkayDialog("Contact Us", "Sorry, your message could not be sent. Please ensure that you have internet access and try again.", "Ok", this, false);
+                                ContactUsOkayDialog cuod = new ContactUsOkayDialog("Contact Us", "Sorry, your message could not be sent. Please ensure that you have internet access and try again.", "Ok", this, false);
                                 RunOnUiThread(() => cuod.Show(ft, "ContactUsOKAY"));
                             }
                         }
@@ -466,7 +464,7 @@ namespace SpeedKop
                         if (this.FragmentManager.FindFragmentByTag ("ContactUsOKAY") == null && IsActive)
                         {
                             Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
-                            SpeedKop.Fragments.ContactUsOkayDialog cuod = new SpeedKop.Fragments.ContactUsOkayDialog("Contact Us", "Sorry, some details are incorrect. Please ensure that you have re-entered the correct details and try again.", "Ok", this, true);
+                            ContactUsOkayDialog cuod = new ContactUsOkayDialog("Contact Us", "Sorry, some details are incorrect. Please ensure that you have re-entered the correct details and try again.", "Ok", this, true);
                             RunOnUiThread(() => cuod.Show(ft, "ContactUsOKAY"));
                         }
                     }
@@ -493,7 +491,7 @@ namespace SpeedKop
                 if (this.FragmentManager.FindFragmentByTag ("ContactUsOKAY") == null && IsActive)
                 {
                     Android.App.FragmentTransaction ft = this.FragmentManager.BeginTransaction();
-                    ContactUsOkayDialog cuod = new SpeedKop.Fragments.ContactUsOkayDialog("Contact Us", "Sorry, your message could not be sent. Please ensure that you have internet access and try again.", "Ok", this, false);
+                    ContactUsOkayDialog cuod = new ContactUsOkayDialog("Contact Us", "Sorry, your message could not be sent. Please ensure that you have internet access and try again.", "Ok", this, false);
                     RunOnUiThread(() => cuod.Show(ft, "ContactUsOKAY"));
                 }
             }

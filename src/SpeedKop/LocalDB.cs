@@ -503,14 +503,14 @@ namespace SpeedKop
 
                                 // All selected rows go in one POST as a JSON array. The outcome is
                                 // therefore all or nothing for the whole batch.
-                                var oStringContent = new StringContent(JsonConvert.SerializeObject(oArrSpeedHistoryInput).ToString(), UTF8Encoding.UTF8, "application/json");
+                                var oStringContent = new StringContent(JsonConvert.SerializeObject(oArrSpeedHistoryInput), UTF8Encoding.UTF8, "application/json");
 
                                 //setup client
                                 HttpResponseMessage oResponseMessage = client.PostAsync(WsClasses.GetWsLink() + "SpeedHistory", oStringContent).Result;
                                 // The reply body is compared with its double quotes stripped, so a
                                 // JSON string "True" counts as success. Any other body, including
                                 // "true" in lower case, takes the failure branch.
-                                string results = oResponseMessage.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
+                                string results = oResponseMessage.Content.ReadAsStringAsync().Result.Replace("\"", string.Empty);
                                 if (results == "True")
                                 {
                                     // The cutoff of the SELECT is reused, so only the rows sent are
@@ -749,12 +749,12 @@ namespace SpeedKop
                                         name = cursor.GetString(cursor.GetColumnIndex("name")),
                                         surname = cursor.GetString(cursor.GetColumnIndex("surname")),
                                         date_reported = cursor.GetString(cursor.GetColumnIndex("date_created"))
-                                    }).ToString(), UTF8Encoding.UTF8, "application/json");
+                                    }), UTF8Encoding.UTF8, "application/json");
 
                                     //setup client
                                     HttpResponseMessage oResponseMessage = client.PostAsync(WsClasses.GetWsLink() + "ContactUs", oStringContent).Result;
                                     // Only a row the service accepted leaves the queue.
-                                    string results = oResponseMessage.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
+                                    string results = oResponseMessage.Content.ReadAsStringAsync().Result.Replace("\"", string.Empty);
                                     if (results == "Success!")
                                         db.ExecSQL("DELETE FROM ContactUs WHERE rowid = (SELECT rowid FROM ContactUs WHERE device_id IS ? AND message IS ? AND date_created IS ? LIMIT 1)", new Java.Lang.Object[] { cursor.GetString(cursor.GetColumnIndex("device_id")), cursor.GetString(cursor.GetColumnIndex("message")), cursor.GetString(cursor.GetColumnIndex("date_created")) });
 
@@ -862,12 +862,12 @@ namespace SpeedKop
                                         no_plate = cursor.GetString(cursor.GetColumnIndex("no_plate")),
                                         comments = cursor.GetString(cursor.GetColumnIndex("comments")),
                                         date_created = cursor.GetString(cursor.GetColumnIndex("date_created"))
-                                    }).ToString(), UTF8Encoding.UTF8, "application/json");
+                                    }), UTF8Encoding.UTF8, "application/json");
 
                                     //setup client
                                     HttpResponseMessage oResponseMessage = client.PostAsync(WsClasses.GetWsLink() + "ReportIncident", oStringContent).Result;
                                     // As in SubmitContactUs, only a row the service accepted leaves the queue.
-                                    string results = oResponseMessage.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
+                                    string results = oResponseMessage.Content.ReadAsStringAsync().Result.Replace("\"", string.Empty);
                                     if (results == "true")
                                         db.ExecSQL("DELETE FROM ReportedIncidents WHERE rowid = (SELECT rowid FROM ReportedIncidents WHERE device_id IS ? AND no_plate IS ? AND comments IS ? AND date_created IS ? LIMIT 1)", new Java.Lang.Object[] { cursor.GetString(cursor.GetColumnIndex("device_id")), cursor.GetString(cursor.GetColumnIndex("no_plate")), cursor.GetString(cursor.GetColumnIndex("comments")), cursor.GetString(cursor.GetColumnIndex("date_created")) });
 
@@ -1580,7 +1580,7 @@ namespace SpeedKop
                     // given one row, by the CREATE branch. Distance is written with two decimals
                     // in invariant form: 12.345 becomes "12.35", and the decimal point is never a
                     // comma. speed_limit is left unchanged.
-                    sSQL = "UPDATE SpeedMaxes SET max_speed = " + maxSpeed + ", distance = " + Convert.ToDouble(distance, CultureInfo.InvariantCulture).ToString("f2", CultureInfo.InvariantCulture);
+                    sSQL = "UPDATE SpeedMaxes SET max_speed = " + maxSpeed + ", distance = " + distance.ToString("f2", CultureInfo.InvariantCulture);
                     db.ExecSQL(sSQL);
                     b_Error = true;
                 }
@@ -1597,7 +1597,7 @@ namespace SpeedKop
 
                     //insert id to table
                     sSQL = "INSERT INTO SpeedMaxes (max_speed,speed_limit,distance)" +
-                           "VALUES (" + maxSpeed + ", 0," + Convert.ToDouble(distance, CultureInfo.InvariantCulture).ToString("f2", CultureInfo.InvariantCulture) + ")";
+                           "VALUES (" + maxSpeed + ", 0," + distance.ToString("f2", CultureInfo.InvariantCulture) + ")";
                     db.ExecSQL(sSQL);
 
                     b_Error = true;
@@ -1722,15 +1722,15 @@ namespace SpeedKop
                     {
                         // "f0" rounds speeds to whole numbers, so 87.6 becomes "88". Distance
                         // below keeps two decimals.
-                        sSQL = "UPDATE SpeedMaxes SET max_speed = " + Convert.ToDouble(speedValue, CultureInfo.InvariantCulture).ToString("f0", CultureInfo.InvariantCulture);
+                        sSQL = "UPDATE SpeedMaxes SET max_speed = " + speedValue.ToString("f0", CultureInfo.InvariantCulture);
                     }
                     else if (type == SpeedMaxType.SpeedLimit)
                     {
-                        sSQL = "UPDATE SpeedMaxes SET speed_limit = " + Convert.ToDouble(speedValue, CultureInfo.InvariantCulture).ToString("f0", CultureInfo.InvariantCulture);
+                        sSQL = "UPDATE SpeedMaxes SET speed_limit = " + speedValue.ToString("f0", CultureInfo.InvariantCulture);
                     }
                     else if (type == SpeedMaxType.Distance)
                     {
-                        sSQL = "UPDATE SpeedMaxes SET distance = " + Convert.ToDouble(speedValue, CultureInfo.InvariantCulture).ToString("f2", CultureInfo.InvariantCulture);
+                        sSQL = "UPDATE SpeedMaxes SET distance = " + speedValue.ToString("f2", CultureInfo.InvariantCulture);
                     }
                     db.ExecSQL(sSQL);
                     b_Error = true;

@@ -324,14 +324,14 @@ namespace SpeedKop
                         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(WsClasses.APIFormat));
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(WsClasses.authenticationType, accessToken);
 
-                        var content = new StringContent(JsonConvert.SerializeObject(account).ToString(), Encoding.UTF8, WsClasses.APIFormat);
+                        var content = new StringContent(JsonConvert.SerializeObject(account), Encoding.UTF8, WsClasses.APIFormat);
                         // The blocking .Result calls are acceptable only because this method is
                         // started on a background task by ExecuteLocationLoad.
                         using var Response = client.PostAsync(WsClasses.GetWsLink() + WsClasses.sendaccount_path, content).Result;
 
                         // The body is compared to the success marker only after every FlashMsg
                         // occurrence has been removed.
-                        var _content = Response.Content.ReadAsStringAsync().Result.ToString().Replace(WsClasses.FlashMsg, string.Empty);
+                        var _content = Response.Content.ReadAsStringAsync().Result.Replace(WsClasses.FlashMsg, string.Empty);
 
                         if (_content == WsClasses.SuccessCompleteAction)
                             LocalDB.AddUser(WsClasses.device_id);
@@ -406,7 +406,7 @@ namespace SpeedKop
                 // A sample is stored only when the longitude text is longer than the threshold.
                 // Longitude holds the initial placeholder text until a position has been read.
                 if ((CurrentKmh > WsClasses.MinimumSpeedToCaptureManualKmh() || CurrentMph > WsClasses.MinimumSpeedToCaptureManualMph()) && (longitude.Trim().Length > WsClasses.CaptureSpeedWithGpsLocationOnly()))
-                    LocalDB.StoreSpeed(mTelephonyMgr.DeviceId.Trim(), longitude, latitude, strkmh.ToString(), strmph.ToString(), true);
+                    LocalDB.StoreSpeed(mTelephonyMgr.DeviceId.Trim(), longitude, latitude, strkmh, strmph, true);
 
             }
             catch (Exception ex)
@@ -985,7 +985,7 @@ namespace SpeedKop
                 {
                     Maxes.max_speed = Convert.ToInt32(Tools.KilometerToMiles(Maxes.max_speed)).ToString();
                     Maxes.speed_limit = Convert.ToInt32(Tools.KilometerToMiles(Maxes.speed_limit)).ToString();
-                    Maxes.distance = (Convert.ToDouble(Tools.KilometerToMiles(Maxes.distance), CultureInfo.InvariantCulture)).ToString("0.00", CultureInfo.InvariantCulture);
+                    Maxes.distance = Tools.KilometerToMiles(Maxes.distance).ToString("0.00", CultureInfo.InvariantCulture);
                     txtunit.Text = WsClasses.lblmphunit_text;
                     lblmaxspeed.Text = WsClasses.lblmphunit_text;
                     lblspeedlimit.Text = WsClasses.lblmphunit_text;

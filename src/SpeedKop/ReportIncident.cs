@@ -73,17 +73,17 @@ namespace SpeedKop
 
                 if (this.Intent.GetStringExtra("speed_kmh") != null)
                 {
-                    tv_speed_details.Text = this.Intent.GetStringExtra("speed_kmh").ToString();
+                    tv_speed_details.Text = this.Intent.GetStringExtra("speed_kmh");
                 }
 
                 if (this.Intent.GetStringExtra("gps_longitude") != null)
                 {
-                    v_gps_longitude = this.Intent.GetStringExtra("gps_longitude").ToString();
+                    v_gps_longitude = this.Intent.GetStringExtra("gps_longitude");
                 }
 
                 if (this.Intent.GetStringExtra("gps_latitude") != null)
                 {
-                    v_gps_latitude = this.Intent.GetStringExtra("gps_latitude").ToString();
+                    v_gps_latitude = this.Intent.GetStringExtra("gps_latitude");
                 }
 
                 advertisementTimer = new Timer();
@@ -102,7 +102,7 @@ namespace SpeedKop
                 // the intent and fills in the plate, comments and creation date.
                 if (this.Intent.GetStringExtra("gps_incident_id") != null)
                 {
-                    v_gps_incident_id = this.Intent.GetStringExtra("gps_incident_id").ToString();
+                    v_gps_incident_id = this.Intent.GetStringExtra("gps_incident_id");
                     LocalDB.ReportIncidentDetails r = LocalDB.GetReportIncidentDetails(v_gps_incident_id);
 
                     if (r != null)
@@ -270,9 +270,7 @@ namespace SpeedKop
             {
                 advertisementTimer.Enabled = false;
 
-                bool v_internetAvailable = Tools.IsInternetAvailable();
-
-                if (v_internetAvailable == true)
+                if (Tools.IsInternetAvailable())
                 {
                     ShowAdvertisement();
                 }
@@ -285,11 +283,9 @@ namespace SpeedKop
 
         protected void ShowAdvertisement()
         {
-            bool v_showAdvert = LocalDB.ShowAdvert();
-
             // The fragment-tag check stops a second advert from stacking, and v_isVisible stops
             // one from being shown after OnPause.
-            if (v_showAdvert == true && FragmentManager.FindFragmentByTag(Constant.c_myAdvertisement) == null && v_isVisible == true)
+            if (LocalDB.ShowAdvert() && FragmentManager.FindFragmentByTag(Constant.c_myAdvertisement) == null && v_isVisible == true)
             {
                 Android.App.FragmentTransaction transaction = FragmentManager.BeginTransaction();
                 // The advert gets the loader so it can dismiss it when the ad loads or closes. The
@@ -297,7 +293,7 @@ namespace SpeedKop
                 Advertisement dialog = new Advertisement(ref v_ad_loader);
                 RunOnUiThread(() => dialog.Show(transaction, Constant.c_myAdvertisement));
 
-                RunOnUiThread(new Action(ShowLoadDialog));
+                RunOnUiThread(ShowLoadDialog);
             }
         }
 
@@ -390,9 +386,7 @@ namespace SpeedKop
                 dialog.SetCanceledOnTouchOutside(false);
                 dialog.Show();
 
-                Handler handler = new Handler();
-                Action runnableHandler = SaveIncidentsRecord;
-                handler.PostDelayed(runnableHandler, 1000);
+                new Handler().PostDelayed(SaveIncidentsRecord, 1000);
             }
         }
 
@@ -441,7 +435,7 @@ namespace SpeedKop
             if (this.Intent.GetStringExtra("gps_incident_id") != null)
             {
                 // update
-                LocalDB.SaveIncidents(systemService.DeviceId.Trim(), v_speed_kmh, v_speed_mph, v_gps_longitude, v_gps_latitude, et_vehicle_number_plate.Text.ToUpper().Trim(), et_comments.Text.Trim(), Convert.ToInt32(this.Intent.GetStringExtra("gps_incident_id").ToString()));
+                LocalDB.SaveIncidents(systemService.DeviceId.Trim(), v_speed_kmh, v_speed_mph, v_gps_longitude, v_gps_latitude, et_vehicle_number_plate.Text.ToUpper().Trim(), et_comments.Text.Trim(), Convert.ToInt32(this.Intent.GetStringExtra("gps_incident_id")));
             }
             else
             {
@@ -541,7 +535,7 @@ namespace SpeedKop
                         // add token
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Constant.c_client_authentication_header, v_token);
 
-                        var contentData = new StringContent(JsonConvert.SerializeObject(jsonData).ToString(), Encoding.UTF8, Constant.c_client_accept_header);
+                        var contentData = new StringContent(JsonConvert.SerializeObject(jsonData), Encoding.UTF8, Constant.c_client_accept_header);
 
                         // .Result blocks this pool thread until the reply arrives, which keeps the
                         // UI thread free.
@@ -553,7 +547,7 @@ namespace SpeedKop
                         }
 
                         //Converts the result of the JSON response to a string
-                        string result = response.Content.ReadAsStringAsync().Result.ToString();
+                        string result = response.Content.ReadAsStringAsync().Result;
                         // The c_ws_result wrapper is stripped, and the remainder must equal
                         // c_ws_result_true exactly for the send to count as accepted.
                         string v_result = result.Replace(Constant.c_ws_result, string.Empty);

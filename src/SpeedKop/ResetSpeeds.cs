@@ -167,7 +167,7 @@ namespace SpeedKop
                     // limit can differ by 1 from a direct conversion.
                     SpeedMaxes.max_speed = Convert.ToInt32(Tools.KilometerToMiles(SpeedMaxes.max_speed)).ToString();
                     SpeedMaxes.speed_limit = Convert.ToInt32(Tools.KilometerToMiles(SpeedMaxes.speed_limit)).ToString();
-                    SpeedMaxes.distance = Convert.ToDouble(Tools.KilometerToMiles(SpeedMaxes.distance), CultureInfo.InvariantCulture).ToString(Constant.c_decimalStringFormat, CultureInfo.InvariantCulture);
+                    SpeedMaxes.distance = Tools.KilometerToMiles(SpeedMaxes.distance).ToString(Constant.c_decimalStringFormat, CultureInfo.InvariantCulture);
 
 
                     tv_MaxSpeedUnit.Text = Constant.c_resetMiles;

@@ -91,9 +91,9 @@ namespace SpeedKop
                         Client.DefaultRequestHeaders.Accept.Clear();
                         Client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", ACCESS_TOKEN);
-                        StringContent Content = new StringContent((JsonConvert.SerializeObject(ErrIP)).ToString(), Encoding.UTF8, "application/json");
+                        StringContent Content = new StringContent(JsonConvert.SerializeObject(ErrIP), Encoding.UTF8, "application/json");
                         Response = Client.PostAsync(WsClasses.GetWsLink() + "SaveErrors", Content).Result;
-                        var Answer = Response.Content.ReadAsStringAsync().Result.ToString().Replace("\"", string.Empty);
+                        var Answer = Response.Content.ReadAsStringAsync().Result.Replace("\"", string.Empty);
                         Response.Dispose();
                         Client.Dispose();
                     }
@@ -146,7 +146,7 @@ namespace SpeedKop
                         Client.DefaultRequestHeaders.Accept.Clear();
                         Client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", ACCESS_TOKEN);
-                        StringContent Content = new StringContent((JsonConvert.SerializeObject(ErrIP)).ToString(), Encoding.UTF8, "application/json");
+                        StringContent Content = new StringContent(JsonConvert.SerializeObject(ErrIP), Encoding.UTF8, "application/json");
                         Response = Client.PostAsync(WsClasses.GetWsLink() + "SaveErrorsApp", Content).Result;
                         Response.Dispose();
                         Client.Dispose();
@@ -232,8 +232,6 @@ namespace SpeedKop
         public static bool IsInternetAvailable()
         {
             bool NetworkAvailable = false;
-            HttpClient client = null;
-            HttpResponseMessage answer = null;
             try
             {
                 int DetectionRetry = 0;
@@ -280,17 +278,6 @@ namespace SpeedKop
             {
                 LogException(exx);
             }
-            finally
-            {
-                if (client != null)
-                {
-                    client.Dispose();
-                }
-                if (answer != null)
-                {
-                    answer.Dispose();
-                }
-            }
             return NetworkAvailable;
         }
 
@@ -303,7 +290,6 @@ namespace SpeedKop
                 while (Result == false && TryRetry < 4)
                 {
                     HttpClient client = null;
-                    HttpResponseMessage answer = null;
                     try
                     {
                         client = new HttpClient();
@@ -328,7 +314,7 @@ namespace SpeedKop
                             };
                         }
 
-                        WsClasses.Token NewToken = JsonConvert.DeserializeObject<WsClasses.Token>(client.PostAsync(WsClasses.GetWsTokenLink() + "Authenticate", new FormUrlEncodedContent(dict)).Result.Content.ReadAsStringAsync().Result.ToString());
+                        WsClasses.Token NewToken = JsonConvert.DeserializeObject<WsClasses.Token>(client.PostAsync(WsClasses.GetWsTokenLink() + "Authenticate", new FormUrlEncodedContent(dict)).Result.Content.ReadAsStringAsync().Result);
                         if (NewToken.access_token != null && NewToken.access_token != string.Empty)
                         {
                             Result = true;
@@ -344,15 +330,9 @@ namespace SpeedKop
                         {
                             client.Dispose();
                         }
-
-                        if (answer != null)
-                        {
-                            answer.Dispose();
-                        }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        ex.ToString();
                         if (client != null)
                         {
                             client.Dispose();

@@ -182,60 +182,46 @@ namespace SpeedKop
 
         public static int StoreSpeedIntervalManual()
         {
-            int StoreSpeedInterval = 2 * 1000 * 60;
-            return StoreSpeedInterval;
+            return 2 * 1000 * 60;
         }
 
         public static int StoreSpeedIntervalAutomatic()
         {
-            int StoreSpeedInterval = 5 * 1000 * 60 * 60;
-            return StoreSpeedInterval;
+            return 5 * 1000 * 60 * 60;
         }
 
         public static int MinimumSpeedToCaptureManualKmh()
         {
-           int Value = 10;
-          
-            return Value;
+            return 10;
         }
         public static int MinimumSpeedToCaptureManualMph()
         {
-            int Value = 6;
-
-            return Value;
+            return 6;
         }
 
         public static int CaptureSpeedWithGpsLocationOnly()
         {
-            int Value = 1;
-
-            return Value;
+            return 1;
         }
 
         public static int MinimumSpeedToCaptureAutomaticKmh()
         {
-            int Value = 10;
-
-            return Value;
+            return 10;
         }
 
         public static int MinimumSpeedToCaptureAutomaticMph()
         {
-            int Value = 6;
-
-            return Value;
+            return 6;
         }
 
         public static int SubmitSpeedHistoryOlderThanXHours()
         {
-            int Value = -1;
-            return Value;
+            return -1;
         }
 
         public static int DeleteSpeedHistoryOlderThanXDaysIfFailedToSend()
         {
-            int Value = -2;
-            return Value;
+            return -2;
         }
     }
 }
